@@ -1,0 +1,1180 @@
+using System.Runtime.InteropServices;
+
+using Microsoft.SqlServer.Management.Smo;
+using Microsoft.SqlServer.Management.Common;
+
+internal unsafe partial class Module1
+{
+    internal static CRuntimeClass* AfxGetObjectRuntimeClass()
+    {
+        return RuntimeClassMessageBoxBase();
+    }
+
+    internal static AFX_MSGMAP* AfxGetMessageMap(CSysazoMessageBox* rThis)
+    {
+        return GetMessageMapCSysazoMessageBox();
+    }
+
+    internal static void AfxCloseMessageBoxCallBack(CSysazoMessageBox* This)
+    {
+        // GWL_STYLE (-16) is read and written back unchanged before default handling. Any change
+        // to the style bits belongs between these two calls.
+        int nStyle = GetWindowLongW(*(HWND__**)((byte*)This + 32), -16);
+        SetWindowLongW(*(HWND__**)((byte*)This + 32), -16, nStyle);
+        // The default handler must run after the style write-back so that it sees the final style.
+        CWnd_DefaultHandler((CWnd*)This);
+    }
+
+    /// <summary>
+    /// This returns the address of the slot, not the window pointer, so callers can overwrite the
+    /// entry in place.
+    /// </summary>
+    internal static CWnd** GetPtrInArray(CWndArray* This, int nIndex)
+    {
+        // The index must lie in [0, count), where the count is the int at offset 8 and the element
+        // buffer is at offset 4.
+        if (nIndex >= 0 && nIndex < *(int*)((byte*)This + 8))
+            return *(CWnd***)((byte*)This + 4) + nIndex;
+
+        // An out-of-range index throws. The null return after the throw is only reached if the
+        // throw returns.
+        AfxThrowInvalidArgException();
+        return null;
+    }
+
+    internal static void CWnd_EnableWindow(CWnd* This)
+    {
+        EnableWindow(*(HWND__**)((byte*)This + 32), 1);
+    }
+
+    internal static void CWnd_DisableWindow(CWnd* This)
+    {
+        EnableWindow(*(HWND__**)((byte*)This + 32), 0);
+    }
+
+    internal static void CWnd_DoDataExchange(CWnd* This, CDataExchange* pDX)
+    {
+    }
+
+    internal static void CRect_InflateRect(CRect* This, tagRECT* lpRect)
+    {
+        int* rect = (int*)This;
+        int* delta = (int*)lpRect;
+
+        rect[0] = rect[0] - delta[0];
+        rect[1] = rect[1] - delta[1];
+        rect[2] = rect[2] + delta[2];
+        rect[3] = rect[3] + delta[3];
+    }
+
+    internal static void CButton_SetCheck(CButton* This, int nCheck)
+    {
+        SendMessageW(*(HWND__**)((byte*)This + 32), 241u, (uint)nCheck, 0);
+    }
+
+    internal static void CWnd_SetFont(CWnd* This, CFont* pFont, int bRedraw)
+    {
+        void* wParam;
+
+        if (pFont == null)
+            wParam = null;
+
+        else
+            wParam = *(void**)((byte*)pFont + 4);
+
+        SendMessageW(*(HWND__**)((byte*)This + 32), 48u, (uint)wParam, bRedraw);
+    }
+
+    internal static int CRect_Height(CRect* This)
+    {
+        return *(int*)((byte*)This + 12) - *(int*)((byte*)This + 4);
+    }
+
+    internal static int CRect_Width(CRect* This)
+    {
+        return *(int*)((byte*)This + 8) - *(int*)This;
+    }
+
+    internal static void CRect_DeflateRect(CRect* This, tagRECT* lpRect)
+    {
+        int* rect = (int*)This;
+        int* delta = (int*)lpRect;
+
+        rect[0] = rect[0] + delta[0];
+        rect[1] = rect[1] + delta[1];
+        rect[2] = rect[2] - delta[2];
+        rect[3] = rect[3] - delta[3];
+    }
+
+    internal static CRect* CRect_Construct(CRect* p, int l, int t, int r, int b)
+    {
+        int* rect = (int*)p;
+
+        rect[0] = l;
+        rect[1] = t;
+        rect[2] = r;
+        rect[3] = b;
+
+        return p;
+    }
+
+    internal static CSize* CSize_Construct(CSize* psize, int initCX, int initCY)
+    {
+        int* size = (int*)psize;
+
+        size[0] = initCX;
+        size[1] = initCY;
+
+        return psize;
+    }
+
+    internal static void SerializeElements(CArchive* ar, CWnd** pElements, int nCount)
+    {
+        if (nCount != 0 && pElements == null)
+            AfxThrowInvalidArgException();
+
+        // The count is treated as unsigned from here on. A negative nCount with a non-null buffer
+        // would become a very large element count.
+        uint nRemaining = (uint)nCount;
+        CWnd** pData = pElements;
+
+        // Bit 1 of the archive mode is MFC's load flag. When it is clear the archive is storing,
+        // so the elements are written.
+        if ((*(int*)((byte*)ar + 24) & 1) == 0)
+        {
+            while (nRemaining > 0u)
+            {
+                // Each chunk is capped at 0x1FFFFFFF elements so that chunk * 4 still fits in a
+                // uint. For example, 536870911 * 4 = 2147483644, while 536870912 * 4 would wrap to
+                // 0.
+                uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
+                // Each element is a 4-byte pointer, so the raw pointer values are written, not the
+                // windows they point to.
+                _AfxWriteArchive(ar, (void*)pData, nChunk * 4u);
+                nRemaining -= nChunk;
+                pData = (CWnd**)((byte*)pData + nChunk * 4u);
+            }
+        }
+        else
+        {
+            while (nRemaining > 0u)
+            {
+                uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
+                uint nBytes = nChunk * 4u;
+
+                // A short read means the archive ended early. This throws
+                // CArchiveException::endOfFile (cause 3), so partial data is never reported as
+                // success.
+                if (_AfxReadArchive(ar, (void*)pData, nBytes) != nBytes)
+                {
+                    AfxThrowArchiveException(3, 0);
+                    return;
+                }
+
+                nRemaining -= nChunk;
+                pData = (CWnd**)((byte*)pData + nBytes);
+            }
+        }
+    }
+
+    /// <summary>
+    /// On store the element count is written before the elements. On load it is read first and the
+    /// array is resized, so the element loop below always sees the new size.
+    /// </summary>
+    internal static void CWndArray_Serialize(CWndArray* This, CArchive* ar)
+    {
+        if ((*(int*)((byte*)ar + 24) & 1) == 0)
+            AFX_CArchive_WriteCount(ar, (uint)*(int*)((byte*)This + 8));
+
+        else
+        {
+            uint nSize = AFX_CArchive_ReadCount(ar);
+            // A growth value of -1 keeps the array's current growth policy.
+            CWndArray_SetSize(This, (int)nSize, -1);
+        }
+
+        // The buffer and the count are read again after the resize, because SetSize may reallocate
+        // the buffer.
+        SerializeElements(ar, *(CWnd***)((byte*)This + 4), *(int*)((byte*)This + 8));
+    }
+
+    internal static void CObject_AssertValid(CObject* This)
+    {
+        return;
+    }
+
+    internal static void DeleteMemory(void* p)
+    {
+        delete(p);
+    }
+
+    internal static void CObject_Serialize(CObject* This, CArchive* ar)
+    {
+        return;
+    }
+
+    internal static void CObject_CheckValid(CObject* This)
+    {
+        return;
+    }
+
+    internal static void CObject_Dump(CObject* This, CDumpContext* dc)
+    {
+        return;
+    }
+
+    internal static uint CSysazoVisualManager_GetDisabledTextColor(CSysazoVisualManager* This, int bActive)
+    {
+        return 0;
+    }
+
+    internal static CObject* CSysazoVisualManager_CreateObject()
+    {
+        // 1232 bytes is the object size that this factory allocates. It must match the class
+        // layout.
+        CSysazoVisualManager* pMemory = (CSysazoVisualManager*)@new(1232u);
+        bool bRes = false;
+        CSysazoVisualManager* pObject;
+
+        // If the constructor throws, bRes stays false and the finally block frees the raw
+        // allocation. A failed allocation returns null without constructing anything.
+        try
+        {
+            if (pMemory != null)
+            {
+                pObject = CSysazoVisualManager_Construct(pMemory);
+                bRes = true;
+            }
+            else
+            {
+                pObject = null;
+                bRes = true;
+            }
+        }
+        finally
+        {
+            if (!bRes)
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteMemory), (void*)pMemory);
+        }
+
+        return (CObject*)pObject;
+    }
+
+    internal static CRuntimeClass* CSysazoVisualManager_GetBaseClass()
+    {
+        return RuntimeClassVisualManagerBase();
+    }
+
+    internal static int CSysazoVisualManager_OnFillTooltip(CSysazoVisualManager* This, CBCGPToolTipParams* _params, uint nType)
+    {
+        *(int*)((byte*)_params + 40) = 0;
+        return 1;
+    }
+
+    internal static void CSysazoVisualManager_OnFillHeaderCtrlBackground(CSysazoVisualManager* This, CBCGPHeaderCtrl* pCtrl, CDC* pDC, CRect* rect, int bIsPressed, int bIsHighlighted)
+    {
+        // Header backgrounds are drawn the same way as in the VS2012 visual manager.
+        CBCGPVisualManagerVS2012_OnFillHeaderCtrlBackground((CBCGPVisualManagerVS2012*)This, pCtrl, pDC, rect, bIsPressed, bIsHighlighted);
+    }
+
+    internal static int CSysazoVisualManager_OnFillGridFilterButton(CSysazoVisualManager* This, CBCGPGridCtrl* pCtrl, CDC* pDC, CRect rect, int bPressed)
+    {
+        // Grid filter buttons are drawn the same way as in the 2013 visual manager, even though
+        // flat filter buttons are turned off below.
+        return CBCGPVisualManager2013_OnFillGridFilterButton((CBCGPVisualManager2013*)This, pCtrl, pDC, rect, bPressed);
+    }
+
+    internal static int CSysazoVisualManager_AreFlatGridFilterButtons(CSysazoVisualManager* This)
+    {
+        return 0;
+    }
+
+    internal static void SerializeElements(CArchive* ar, CBCGPButton** pElements, int nCount)
+    {
+        if (nCount != 0 && pElements == null)
+            AfxThrowInvalidArgException();
+
+        // The same chunked pointer copy as the CWnd* overload: at most 0x1FFFFFFF elements per
+        // pass, and a short read throws endOfFile.
+        uint nRemaining = (uint)nCount;
+        CBCGPButton** pData = pElements;
+
+        if ((*(int*)((byte*)ar + 24) & 1) == 0)
+        {
+            while (nRemaining > 0u)
+            {
+                uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
+                _AfxWriteArchive(ar, (void*)pData, nChunk * 4u);
+                nRemaining -= nChunk;
+                pData = (CBCGPButton**)((byte*)pData + nChunk * 4u);
+            }
+        }
+        else
+        {
+            while (nRemaining > 0u)
+            {
+                uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
+                uint nBytes = nChunk * 4u;
+
+                if (_AfxReadArchive(ar, (void*)pData, nBytes) != nBytes)
+                {
+                    AfxThrowArchiveException(3, 0);
+                    return;
+                }
+
+                nRemaining -= nChunk;
+                pData = (CBCGPButton**)((byte*)pData + nBytes);
+            }
+        }
+    }
+
+    internal static void CButtonList_FreeNodes(CButtonList* This)
+    {
+        CButtonList.CNode* pNode = *(CButtonList.CNode**)((byte*)This + 4);
+
+        while (pNode != null)
+            pNode = *(CButtonList.CNode**)pNode;
+
+        *(int*)((byte*)This + 12) = 0;
+        *(int*)((byte*)This + 16) = 0;
+        *(int*)((byte*)This + 8) = 0;
+        *(int*)((byte*)This + 4) = 0;
+
+        // All nodes live in the CPlex block chain, so freeing the chain releases every node at
+        // once. The pointer is then cleared so that a second call does nothing.
+        CPlex_FreeDataChain(*(void**)((byte*)This + 20));
+        *(int*)((byte*)This + 20) = 0;
+    }
+
+    /// <summary>
+    /// The four strings sit in a fixed order at offsets 0, 4, 8 and 12: domain, computer, user,
+    /// password. The getter and Assign use the same order.
+    /// </summary>
+    internal static void CComputerInfo_SetSADetails(CComputerInfo* This, ATL.CStringT* crstrDomainName, ATL.CStringT* crstrDomainCompName, ATL.CStringT* crstrUserName, ATL.CStringT* crstrDomainCompPassword)
+    {
+        CString_Assign((ATL.CStringT*)This, crstrDomainName);
+        CString_Assign((ATL.CStringT*)((byte*)This + 4), crstrDomainCompName);
+        CString_Assign((ATL.CStringT*)((byte*)This + 8), crstrUserName);
+        CString_Assign((ATL.CStringT*)((byte*)This + 12), crstrDomainCompPassword);
+    }
+
+    internal static void CComputerInfo_GetSADetails(CComputerInfo* This, ATL.CStringT* rstrDomainName, ATL.CStringT* rstrDomainCompName, ATL.CStringT* rstrUserName, ATL.CStringT* rstrDomainCompPassword)
+    {
+        CString_Assign(rstrDomainName, (ATL.CStringT*)This);
+        CString_Assign(rstrDomainCompName, (ATL.CStringT*)((byte*)This + 4));
+        CString_Assign(rstrUserName, (ATL.CStringT*)((byte*)This + 8));
+        CString_Assign(rstrDomainCompPassword, (ATL.CStringT*)((byte*)This + 12));
+    }
+
+    /// <summary>
+    /// Authentication is a 16-bit value at offset 4. The strings follow at offsets 8 to 20 in the
+    /// order server, login, password, install action.
+    /// </summary>
+    internal static void CServerName_SetServerNameDetails(CServerName* This, ushort* rdwAuthentication, ATL.CStringT* rstrServerName, ATL.CStringT* rstrLoginName, ATL.CStringT* rstrPassword, ATL.CStringT* rstrInstalAction)
+    {
+        *(ushort*)((byte*)This + 4) = *rdwAuthentication;
+        CString_Assign((ATL.CStringT*)((byte*)This + 8), rstrServerName);
+        CString_Assign((ATL.CStringT*)((byte*)This + 12), rstrLoginName);
+        CString_Assign((ATL.CStringT*)((byte*)This + 16), rstrPassword);
+        CString_Assign((ATL.CStringT*)((byte*)This + 20), rstrInstalAction);
+    }
+
+    internal static void CServerName_GetServerNameDetails(CServerName* This, ushort* rdwAuthentication, ATL.CStringT* rstrServerName, ATL.CStringT* rstrLoginName, ATL.CStringT* rstrPassword, ATL.CStringT* rstrInstalAction)
+    {
+        *rdwAuthentication = *(ushort*)((byte*)This + 4);
+        CString_Assign(rstrServerName, (ATL.CStringT*)((byte*)This + 8));
+        CString_Assign(rstrLoginName, (ATL.CStringT*)((byte*)This + 12));
+        CString_Assign(rstrPassword, (ATL.CStringT*)((byte*)This + 16));
+        CString_Assign(rstrInstalAction, (ATL.CStringT*)((byte*)This + 20));
+    }
+
+    /// <summary>
+    /// The location enum at offset 24 is stored as an int. Getter and setter must keep that width.
+    /// </summary>
+    internal static void CServerName_SetServerComputerLocation(CServerName* This, ENServerComputerLocation enServerComputerLocation)
+    {
+        *(int*)((byte*)This + 24) = (int)enServerComputerLocation;
+    }
+
+    internal static ENServerComputerLocation CServerName_GetServerComputerLocation(CServerName* This)
+    {
+        return (ENServerComputerLocation)(*(int*)((byte*)This + 24));
+    }
+
+    internal static CObject* CSPFinishPage_CreateObject()
+    {
+        // 756 bytes is the size of the finish page allocation. It is freed only if construction
+        // throws.
+        CSPFinishPage* pMemory = (CSPFinishPage*)@new(756u);
+        bool bRes = false;
+        CSPFinishPage* pObject;
+
+        try
+        {
+            if (pMemory != null)
+            {
+                pObject = CSPFinishPage_Construct(pMemory);
+                bRes = true;
+            }
+            else
+            {
+                pObject = null;
+                bRes = true;
+            }
+        }
+        finally
+        {
+            if (!bRes)
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteMemory), (void*)pMemory);
+        }
+
+        return (CObject*)pObject;
+    }
+
+    internal static CRuntimeClass* CSPFinishPage_GetBaseClass()
+    {
+        return RuntimeClassCBCGPPropertyPage();
+    }
+
+    internal static void CSPFinishPage_DoDataExchange(CSPFinishPage* This, CDataExchange* pDX)
+    {
+        // These bind dialog controls 3014 and 3009 to the member windows at offsets 496 and 612.
+        // The controls must exist in the page template.
+        DDX_Control(pDX, 3014, (CWnd*)((byte*)This + 496));
+        DDX_Control(pDX, 3009, (CWnd*)((byte*)This + 612));
+    }
+
+    internal static AFX_MSGMAP* CSPFinishPage_GetMessageMap(CSPFinishPage* This)
+    {
+        return GetMessageMapCSPFinishPage();
+    }
+
+    internal static int CSPFinishPage_OnSetActive(CSPFinishPage* This)
+    {
+        return CBCGPPropertyPage_OnSetActive((CBCGPPropertyPage*)This);
+    }
+
+    internal static HBRUSH__* CSPFinishPage_OnCtlColor(CSPFinishPage* This, CDC* pDC, CWnd* pWnd, uint nCtlColor)
+    {
+        // The base handler runs first for its side effects, but its brush is discarded in favour
+        // of the page's own brush.
+        CBCGPPropertyPage_OnCtlColor((CBCGPPropertyPage*)This, pDC, pWnd, nCtlColor);
+        // Mode 1 is TRANSPARENT, so text is drawn over the themed background without filling its
+        // cell.
+        CDC_SetBkMode(pDC, 1);
+
+        // Only controls with ID -1 (unnamed static labels) get the page font selected into the DC.
+        // Controls that have their own ID keep their font.
+        if (CWnd_GetDlgCtrlID(pWnd) == -1)
+        {
+            CGdiObject* pObject = (CGdiObject*)((byte*)This + 748);
+            if (pObject != null)
+            {
+                void* hObject = *(void**)((byte*)pObject + 4);
+                if (hObject != null)
+                    SelectObject(*(HDC__**)((byte*)pDC + 4), hObject);
+            }
+        }
+
+        // The returned brush is the page's member brush at offset 740. Its handle must outlive the
+        // page's controls.
+        CBrush* pBrush = (CBrush*)((byte*)This + 740);
+        HBRUSH__* hBrush;
+
+        if (pBrush == null)
+            hBrush = null;
+
+        else
+            hBrush = *(HBRUSH__**)((byte*)pBrush + 4);
+
+        return hBrush;
+    }
+
+    internal static int CDialog_Create(CDialog* This, uint nIDTemplate, CWnd* pParentWnd)
+    {
+        // The numeric template ID is passed in pointer form, like MAKEINTRESOURCE, so the resource
+        // loader treats it as an ID rather than a name.
+        return CDialog_Create(This, (ushort*)(ushort)nIDTemplate, pParentWnd);
+    }
+
+    internal static CRuntimeClass* CSPInstanceCompInfo_GetBaseClass()
+    {
+        return RuntimeClassCBCGPPropertyPage();
+    }
+
+    internal static void CSPInstanceCompInfo_DoDataExchange(CSPInstanceCompInfo* This, CDataExchange* pDX)
+    {
+        DDX_Control(pDX, 3018, (CWnd*)((byte*)This + 496));
+    }
+
+    internal static AFX_MSGMAP* CSPInstanceCompInfo_GetMessageMap(CSPInstanceCompInfo* This)
+    {
+        return GetMessageMapCSPInstanceCompInfo();
+    }
+
+    /// <summary>
+    /// The same colouring rule as the finish page: transparent text, page font for ID -1 labels,
+    /// member brush at offset 2448.
+    /// </summary>
+    internal static HBRUSH__* CSPInstanceCompInfo_OnCtlColor(CSPInstanceCompInfo* This, CDC* pDC, CWnd* pWnd, uint nCtlColor)
+    {
+        CBCGPPropertyPage_OnCtlColor((CBCGPPropertyPage*)This, pDC, pWnd, nCtlColor);
+        CDC_SetBkMode(pDC, 1);
+
+        if (CWnd_GetDlgCtrlID(pWnd) == -1)
+        {
+            CGdiObject* pObject = (CGdiObject*)((byte*)This + 2456);
+            if (pObject != null)
+            {
+                void* hObject = *(void**)((byte*)pObject + 4);
+                if (hObject != null)
+                    SelectObject(*(HDC__**)((byte*)pDC + 4), hObject);
+            }
+        }
+
+        CBrush* pBrush = (CBrush*)((byte*)This + 2448);
+        HBRUSH__* hBrush;
+
+        if (pBrush == null)
+            hBrush = null;
+
+        else
+            hBrush = *(HBRUSH__**)((byte*)pBrush + 4);
+
+        return hBrush;
+    }
+
+    internal static void CSPInstanceCompInfo_OnDestroy(CSPInstanceCompInfo* This)
+    {
+        CWnd_OnDestroy(This);
+    }
+
+    internal static CObject* CSPInstancePage_CreateObject()
+    {
+        // 1744 bytes is the size of the instance page allocation. It is freed only if construction
+        // throws.
+        CSPInstancePage* pMemory = (CSPInstancePage*)@new(1744u);
+        bool bRes = false;
+        CSPInstancePage* pObject;
+
+        try
+        {
+            if (pMemory != null)
+            {
+                pObject = CSPInstancePage_Construct(pMemory);
+                bRes = true;
+            }
+            else
+            {
+                pObject = null;
+                bRes = true;
+            }
+        }
+        finally
+        {
+            if (!bRes)
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteMemory), (void*)pMemory);
+        }
+
+        return (CObject*)pObject;
+    }
+
+    internal static CRuntimeClass* CSPInstancePage_GetBaseClass()
+    {
+        return RuntimeClassCBCGPPropertyPage();
+    }
+
+    internal static void CSPInstancePage_DoDataExchange(CSPInstancePage* This, CDataExchange* pDX)
+    {
+        // Three edit controls exchange text with the CString members at offsets 1664, 1668 and
+        // 1672.
+        DDX_Text(pDX, 3015, (ATL.CStringT*)((byte*)This + 1664));
+        DDX_Text(pDX, 3006, (ATL.CStringT*)((byte*)This + 1668));
+        DDX_Text(pDX, 3005, (ATL.CStringT*)((byte*)This + 1672));
+        // DDX_Radio needs 3003 to be the first button of a grouped radio set. The int receives the
+        // zero-based index of the selected button, or -1 if none is selected.
+        DDX_Radio(pDX, 3003, (int*)((byte*)This + 1676));
+    }
+
+    internal static AFX_MSGMAP* CSPInstancePage_GetMessageMap(CSPInstancePage* This)
+    {
+        return GetMessageMapCSPInstancePage();
+    }
+
+    /// <summary>
+    /// When the calls finish, controls 3005 and 3006 are enabled if *rbStatus is nonzero and
+    /// disabled if it is zero.
+    /// </summary>
+    internal static void CSPInstancePage_OnRbOption(CSPInstancePage* This, int* rbStatus)
+    {
+        if (*rbStatus == 1)
+        {
+            CWnd_Enable(CWnd_GetDlgItem((CWnd*)This, 3005), 0);
+            CWnd_Enable(CWnd_GetDlgItem((CWnd*)This, 3006), 0);
+        }
+
+        CWnd_Enable(CWnd_GetDlgItem((CWnd*)This, 3005), *rbStatus);
+        CWnd_Enable(CWnd_GetDlgItem((CWnd*)This, 3006), *rbStatus);
+    }
+
+    internal static CServerNameList* CSPInstancePage_GetServerNameList(CSPInstancePage* This)
+    {
+        // The list pointer is returned as is. The caller shares it with the page and does not own
+        // a copy.
+        return *(CServerNameList**)((byte*)This + 1680);
+    }
+
+    /// <summary>
+    /// The same colouring rule: transparent text, page font for ID -1 labels, member brush at
+    /// offset 1724.
+    /// </summary>
+    internal static HBRUSH__* CSPInstancePage_OnCtlColor(CSPInstancePage* This, CDC* pDC, CWnd* pWnd, uint nCtlColor)
+    {
+        CBCGPPropertyPage_OnCtlColor((CBCGPPropertyPage*)This, pDC, pWnd, nCtlColor);
+        CDC_SetBkMode(pDC, 1);
+
+        if (CWnd_GetDlgCtrlID(pWnd) == -1)
+        {
+            CGdiObject* pObject = (CGdiObject*)((byte*)This + 1732);
+            if (pObject != null)
+            {
+                void* hObject = *(void**)((byte*)pObject + 4);
+                if (hObject != null)
+                    SelectObject(*(HDC__**)((byte*)pDC + 4), hObject);
+            }
+        }
+
+        CBrush* pBrush = (CBrush*)((byte*)This + 1724);
+        HBRUSH__* hBrush;
+
+        if (pBrush == null)
+            hBrush = null;
+
+        else
+            hBrush = *(HBRUSH__**)((byte*)pBrush + 4);
+
+        return hBrush;
+    }
+
+    internal static void CServerNameList_FreeNodes(CServerNameList* This)
+    {
+        CServerNameList.CNode* pNode = *(CServerNameList.CNode**)((byte*)This + 4);
+
+        while (pNode != null)
+            pNode = *(CServerNameList.CNode**)pNode;
+
+        *(int*)((byte*)This + 12) = 0;
+        *(int*)((byte*)This + 16) = 0;
+        *(int*)((byte*)This + 8) = 0;
+        *(int*)((byte*)This + 4) = 0;
+
+        // The same reset as the button list: fields are zeroed, then the CPlex chain is freed and
+        // its pointer cleared.
+        CPlex_FreeDataChain(*(void**)((byte*)This + 20));
+        *(int*)((byte*)This + 20) = 0;
+    }
+
+    /// <summary>
+    /// Pointers to server entries are archived as raw 4-byte values, in chunks of at most
+    /// 0x1FFFFFFF elements.
+    /// </summary>
+    internal static void SerializeElements(CArchive* ar, CServerName** pElements, int nCount)
+    {
+        if (nCount != 0 && pElements == null)
+            AfxThrowInvalidArgException();
+
+        uint nRemaining = (uint)nCount;
+        CServerName** pData = pElements;
+
+        if ((*(int*)((byte*)ar + 24) & 1) == 0)
+        {
+            while (nRemaining > 0u)
+            {
+                uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
+                _AfxWriteArchive(ar, (void*)pData, nChunk * 4u);
+                nRemaining -= nChunk;
+                pData = (CServerName**)((byte*)pData + nChunk * 4u);
+            }
+        }
+        else
+        {
+            while (nRemaining > 0u)
+            {
+                uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
+                uint nBytes = nChunk * 4u;
+
+                if (_AfxReadArchive(ar, (void*)pData, nBytes) != nBytes)
+                {
+                    AfxThrowArchiveException(3, 0);
+                    return;
+                }
+
+                nRemaining -= nChunk;
+                pData = (CServerName**)((byte*)pData + nBytes);
+            }
+        }
+    }
+
+    internal static void CSPRegDllApp_ApplyLook(CSPRegDllApp* This, CDC* pDCSheet, CRect rectSheetClient, uint refColor)
+    {
+        DrawSheetBackground(pDCSheet, rectSheetClient, refColor);
+    }
+
+    internal static CServerNameList* CAddSPThreadData_GetServerNameList(CAddSPThreadData* This)
+    {
+        return *(CServerNameList**)((byte*)This + 8);
+    }
+
+    /// <summary>
+    /// Only the pointer is stored. The list must stay alive for as long as the thread data uses it.
+    /// </summary>
+    internal static void CAddSPThreadData_SetServerNameList(CAddSPThreadData* This, CServerNameList* rpServerNameList)
+    {
+        *(CServerNameList**)((byte*)This + 8) = rpServerNameList;
+    }
+
+    /// <summary>
+    /// The parent window pointer is kept without ownership, and later reads return it unchanged.
+    /// </summary>
+    internal static void CAddSPThreadData_SetParentWnd(CAddSPThreadData* This, CWnd* pPerent)
+    {
+        *(CWnd**)((byte*)This + 4) = pPerent;
+    }
+
+    internal static CWnd* CAddSPThreadData_GetParentWnd(CAddSPThreadData* This)
+    {
+        return *(CWnd**)((byte*)This + 4);
+    }
+
+    internal static void CAddSPThreadData_SetSPDllDirPath(CAddSPThreadData* This, ATL.CStringT* rstrSPDllDirPath)
+    {
+        CString_Assign((ATL.CStringT*)((byte*)This + 12), rstrSPDllDirPath);
+    }
+
+    internal static void CAddSPThreadData_GetSPDllDirPath(CAddSPThreadData* This, ATL.CStringT* rstrSPDllDirPath)
+    {
+        CString_Assign(rstrSPDllDirPath, (ATL.CStringT*)((byte*)This + 12));
+    }
+
+    internal static void CAddSPThreadData_SetInstalUninstalStatus(CAddSPThreadData* This, int bStatus)
+    {
+        *(int*)((byte*)This + 16) = bStatus;
+    }
+
+    /// <summary>
+    /// The holder at offset 20 is allocated on the first call only (16 bytes for four strings).
+    /// Later calls reuse it and overwrite all four strings.
+    /// </summary>
+    internal static void CAddSPThreadData_SetComputerInfo(CAddSPThreadData* This, CComputerInfo* crComputerInfo)
+    {
+        if (null == *(CComputerInfo**)((byte*)This + 20))
+        {
+            CComputerInfo* pMemory = (CComputerInfo*)@new(16u);
+            bool bRes = false;
+            CComputerInfo* pInfo;
+
+            try
+            {
+                if (pMemory != null)
+                {
+                    pInfo = CComputerInfo_Construct(pMemory);
+                    bRes = true;
+                }
+                else
+                {
+                    pInfo = null;
+                    bRes = true;
+                }
+            }
+            finally
+            {
+                // If construction throws, the raw block is freed before the exception leaves this
+                // method.
+                if (!bRes)
+                    delete((void*)pMemory);
+            }
+
+            *(CComputerInfo**)((byte*)This + 20) = pInfo;
+        }
+
+        // If the allocation returned null, this copy is made into a null holder.
+        CComputerInfo_Assign(*(CComputerInfo**)((byte*)This + 20), crComputerInfo);
+    }
+
+    /// <summary>
+    /// All four strings are copied in the same field order used by SetSADetails. The method returns
+    /// This so that assignments can be chained.
+    /// </summary>
+    internal static CComputerInfo* CComputerInfo_Assign(CComputerInfo* This, CComputerInfo* A_0)
+    {
+        CString_Assign((ATL.CStringT*)This, (ATL.CStringT*)A_0);
+        CString_Assign((ATL.CStringT*)((byte*)This + 4), (ATL.CStringT*)((byte*)A_0 + 4));
+        CString_Assign((ATL.CStringT*)((byte*)This + 8), (ATL.CStringT*)((byte*)A_0 + 8));
+        CString_Assign((ATL.CStringT*)((byte*)This + 12), (ATL.CStringT*)((byte*)A_0 + 12));
+
+        return This;
+    }
+
+    internal static void CAddSPThreadData_GetComputerInfo(CAddSPThreadData* This, CComputerInfo* rComputerInfo)
+    {
+        CComputerInfo* pLeftComputerInfo = *(CComputerInfo**)((byte*)This + 20);
+
+        // If SetComputerInfo was never called, the output is left untouched, so callers should
+        // initialise it first.
+        if (pLeftComputerInfo != null)
+            CComputerInfo_Assign(rComputerInfo, pLeftComputerInfo);
+    }
+
+    internal static void CAddSPThreadData_SetIsDotNetFrmWrk4p0Exist(CAddSPThreadData* This, int blIsDNetFrmWrk4p0Exist)
+    {
+        *(int*)((byte*)This + 24) = blIsDNetFrmWrk4p0Exist;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool CInstalUninstalSP_AddUninstalDllSP(CInstalUninstalSP* This, ushort* rwAthentication, ATL.CStringT* rstrServerName, ATL.CStringT* rstrUserName, ATL.CStringT* rstrPassword, CWnd* rpWnd)
+    {
+        // The server is prepared, then the database, before the install or uninstall runs. Both
+        // steps use the same credentials.
+        CInstalUninstalSP_PrepareServer(This, rwAthentication, rstrServerName, rstrUserName, rstrPassword, rpWnd);
+        CInstalUninstalSP_PrepareDatabase(This, rwAthentication, rstrServerName, rstrUserName, rstrPassword, rpWnd);
+
+        // A location value of 0 selects the local path, and any other value selects the remote
+        // path.
+        if (*(int*)((byte*)This + 8) == 0)
+            return CInstalUninstalSP_AddUninstalOnLocal(This, rwAthentication, rstrServerName, rstrUserName, rstrPassword, rpWnd);
+
+        else
+            return CInstalUninstalSP_AddUninstalOnRemote(This, rwAthentication, rstrServerName, rstrUserName, rstrPassword, rpWnd);
+    }
+
+    internal static void CInstalUninstalSP_SetSPDllDirPath(CInstalUninstalSP* This, ATL.CStringT* rstrSPDllDirPath)
+    {
+        CString_Assign((ATL.CStringT*)((byte*)This + 4), rstrSPDllDirPath);
+    }
+
+    internal static void CInstalUninstalSP_SetServerComputerLocation(CInstalUninstalSP* This, ENServerComputerLocation enServerComputerLocation)
+    {
+        *(int*)((byte*)This + 8) = (int)enServerComputerLocation;
+    }
+
+    /// <summary>
+    /// Lazily creates the 16-byte holder at offset 12 on the first call, then copies the four
+    /// strings into it every time.
+    /// </summary>
+    internal static void CInstalUninstalSP_SetComputerInfo(CInstalUninstalSP* This, CComputerInfo* crComputerInfo)
+    {
+        if (null == *(CComputerInfo**)((byte*)This + 12))
+        {
+            CComputerInfo* pMemory = (CComputerInfo*)@new(16u);
+            bool bRes = false;
+            CComputerInfo* pInfo;
+
+            try
+            {
+                if (pMemory != null)
+                {
+                    pInfo = CComputerInfo_Construct(pMemory);
+                    bRes = true;
+                }
+                else
+                {
+                    pInfo = null;
+                    bRes = true;
+                }
+            }
+            finally
+            {
+                if (!bRes)
+                    delete((void*)pMemory);
+            }
+
+            *(CComputerInfo**)((byte*)This + 12) = pInfo;
+        }
+
+        CComputerInfo_Assign(*(CComputerInfo**)((byte*)This + 12), crComputerInfo);
+    }
+
+    internal static uint CWinApp_GetActivateAppMsg(CWinApp* This)
+    {
+        return 5000u;
+    }
+
+    internal static void* CWinApp_GetExtraData(CWinApp* This)
+    {
+        return null;
+    }
+
+    internal static uint CWinApp_GetDefaultValue(CWinApp* This)
+    {
+        return 0;
+    }
+
+    /// <summary>
+    /// These flag tests return the masked bit itself, for example 0x20, not 1. Compare the result
+    /// against zero, not against TRUE.
+    /// </summary>
+    internal static int IsAutomation(CWinApp* This)
+    {
+        return *(int*)((byte*)This + 172) & 0x20;
+    }
+
+    internal static int HasPermission(CWinApp* This)
+    {
+        return *(int*)((byte*)This + 172) & 0x10;
+    }
+
+    internal static int IsInvisible(CWinApp* This)
+    {
+        return *(int*)((byte*)This + 172) & 0x8;
+    }
+
+    internal static int CheckShellCommand(CWinApp* This)
+    {
+        return *(int*)((byte*)This + 172) & 0x4;
+    }
+
+    internal static int IsFlag2Set(CWinApp* This)
+    {
+        return *(int*)((byte*)This + 172) & 0x2;
+    }
+
+    internal static int IsFlag1Set(CWinApp* This)
+    {
+        return *(int*)((byte*)This + 172) & 0x1;
+    }
+
+    internal static void CException_GetErrorMessage(CException* This)
+    {
+    }
+
+    internal static void AFX_EXCEPTION_LINK_TryCleanup(AFX_EXCEPTION_LINK* This)
+    {
+        AfxTryCleanup();
+    }
+
+    internal static int _AfxInitManaged()
+    {
+        return 0;
+    }
+
+    /// <summary>
+    /// Window handles are archived as raw 4-byte values in chunks of at most 0x1FFFFFFF elements,
+    /// and a short read throws endOfFile.
+    /// </summary>
+    internal static void SerializeElements(CArchive* ar, HWND__** pElements, int nCount)
+    {
+        if (nCount != 0 && pElements == null)
+            AfxThrowInvalidArgException();
+
+        uint nRemaining = (uint)nCount;
+        HWND__** pData = pElements;
+
+        if ((*(int*)((byte*)ar + 24) & 1) == 0)
+        {
+            while (nRemaining > 0u)
+            {
+                uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
+                _AfxWriteArchive(ar, (void*)pData, nChunk * 4u);
+                nRemaining -= nChunk;
+                pData = (HWND__**)((byte*)pData + nChunk * 4u);
+            }
+        }
+        else
+        {
+            while (nRemaining > 0u)
+            {
+                uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
+                uint nBytes = nChunk * 4u;
+
+                if (_AfxReadArchive(ar, (void*)pData, nBytes) != nBytes)
+                {
+                    AfxThrowArchiveException(3, 0);
+                    return;
+                }
+
+                nRemaining -= nChunk;
+                pData = (HWND__**)((byte*)pData + nBytes);
+            }
+        }
+    }
+
+    internal static void CHwndList_FreeNodes(CHwndList* This)
+    {
+        // The same reset pattern as the other lists: fields are zeroed, then the CPlex chain is
+        // freed.
+        CHwndList.CNode* pNode = *(CHwndList.CNode**)((byte*)This + 4);
+
+        while (pNode != null)
+            pNode = *(CHwndList.CNode**)pNode;
+
+        *(int*)((byte*)This + 12) = 0;
+        *(int*)((byte*)This + 16) = 0;
+        *(int*)((byte*)This + 8) = 0;
+        *(int*)((byte*)This + 4) = 0;
+
+        CPlex_FreeDataChain(*(void**)((byte*)This + 20));
+        *(int*)((byte*)This + 20) = 0;
+    }
+
+    internal static CRuntimeClass* CSPSheet_GetBaseClass()
+    {
+        return RuntimeClassCBCGPPropertySheet();
+    }
+
+    internal static AFX_MSGMAP* CSPSheet_GetMessageMap(CSPSheet* This)
+    {
+        return GetMessageMapCSPSheet();
+    }
+
+    internal static void CSPSheet_PostInstalUninstal(CSPSheet* This, uint nID, int lParam)
+    {
+        // The message is posted, not sent, so the sheet handles it after the caller returns, on
+        // the sheet's own thread.
+        CBCGPPropertySheet_PostMessageW((CBCGPPropertySheet*)This, nID, lParam);
+    }
+
+    internal static void CSPSheet_SetSPDllDirPath(CSPSheet* This, ATL.CStringT* rstrSPDllDirPath)
+    {
+        CString_Assign((ATL.CStringT*)((byte*)This + 23884), rstrSPDllDirPath);
+    }
+
+    internal static void CSPSheet_GetSPDllDirPath(CSPSheet* This, ATL.CStringT* rstrSPDllDirPath)
+    {
+        CString_Assign(rstrSPDllDirPath, (ATL.CStringT*)((byte*)This + 23884));
+    }
+
+    internal static int CSPSheet_GetInstalUninstalStatus(CSPSheet* This)
+    {
+        return *(int*)((byte*)This + 23888);
+    }
+
+    internal static void CSPSheet_SetInstalUninstalStatus(CSPSheet* This, int bResult)
+    {
+        *(int*)((byte*)This + 23888) = bResult;
+    }
+
+    /// <summary>
+    /// The server, login and password are stored at offsets 23892 to 23900. The
+    /// Windows-authentication flag is a single byte at 23904.
+    /// </summary>
+    internal static void CSPSheet_SetLoginDetails(CSPSheet* This, ATL.CStringT* crstrServerName, ATL.CStringT* crstrLoginName, ATL.CStringT* crstrPassword, [MarshalAs(UnmanagedType.U1)] bool bIsWinAuth)
+    {
+        CString_Assign((ATL.CStringT*)((byte*)This + 23892), crstrServerName);
+        CString_Assign((ATL.CStringT*)((byte*)This + 23896), crstrLoginName);
+        CString_Assign((ATL.CStringT*)((byte*)This + 23900), crstrPassword);
+        *(bool*)((byte*)This + 23904) = bIsWinAuth;
+    }
+
+    internal static void CSPSheet_GetLoginDetails(CSPSheet* This, ATL.CStringT* rstrServerName, ATL.CStringT* rstrLoginName, ATL.CStringT* rstrPassword, bool* rbIsWinAuth)
+    {
+        CString_Assign(rstrServerName, (ATL.CStringT*)((byte*)This + 23892));
+        CString_Assign(rstrLoginName, (ATL.CStringT*)((byte*)This + 23896));
+        CString_Assign(rstrPassword, (ATL.CStringT*)((byte*)This + 23900));
+        *(byte*)rbIsWinAuth = *((byte*)This + 23904);
+    }
+
+    /// <summary>
+    /// This overload reads only the server name and leaves the other login fields alone.
+    /// </summary>
+    internal static void CSPSheet_GetLoginDetails(CSPSheet* This, ATL.CStringT* rstrServerName)
+    {
+        CString_Assign(rstrServerName, (ATL.CStringT*)((byte*)This + 23892));
+    }
+
+    internal static void CSPSheet_SetToInstallUninstal(CSPSheet* This, int blIsToInstall)
+    {
+        *(int*)((byte*)This + 23908) = blIsToInstall;
+    }
+
+    internal static int CSPSheet_IsToInstallUninstal(CSPSheet* This)
+    {
+        return *(int*)((byte*)This + 23908);
+    }
+
+    /// <summary>
+    /// The domain, computer, user and password are stored at offsets 23912 to 23924, in the same
+    /// order as CComputerInfo.
+    /// </summary>
+    internal static void CSPSheet_SetServerDomainDetails(CSPSheet* This, ATL.CStringT* crstrDomainName, ATL.CStringT* crstrDomainCompName, ATL.CStringT* crstrUserName, ATL.CStringT* crstrDomainCompPassword)
+    {
+        CString_Assign((ATL.CStringT*)((byte*)This + 23912), crstrDomainName);
+        CString_Assign((ATL.CStringT*)((byte*)This + 23916), crstrDomainCompName);
+        CString_Assign((ATL.CStringT*)((byte*)This + 23920), crstrUserName);
+        CString_Assign((ATL.CStringT*)((byte*)This + 23924), crstrDomainCompPassword);
+    }
+
+    internal static void CSPSheet_GetServerDomainDetails(CSPSheet* This, ATL.CStringT* rstrDomainName, ATL.CStringT* rstrDomainCompName, ATL.CStringT* rstrUserName, ATL.CStringT* rstrDomainCompPassword)
+    {
+        CString_Assign(rstrDomainName, (ATL.CStringT*)((byte*)This + 23912));
+        CString_Assign(rstrDomainCompName, (ATL.CStringT*)((byte*)This + 23916));
+        CString_Assign(rstrUserName, (ATL.CStringT*)((byte*)This + 23920));
+        CString_Assign(rstrDomainCompPassword, (ATL.CStringT*)((byte*)This + 23924));
+    }
+
+    internal static void CSPSheet_SetLocalServer(CSPSheet* This, int blIsLocalServer)
+    {
+        *(int*)((byte*)This + 23928) = blIsLocalServer;
+    }
+
+    internal static int CSPSheet_IsLocalServer(CSPSheet* This)
+    {
+        return *(int*)((byte*)This + 23928);
+    }
+
+    internal static void CSPSheet_RemoveImage(CSPSheet* This)
+    {
+        // The five image indices at offsets 23864 to 23880 are each removed from the sheet.
+        CBCGPPropertySheet_DeleteImage((CBCGPPropertySheet*)This, *(int*)((byte*)This + 23864));
+        CBCGPPropertySheet_DeleteImage((CBCGPPropertySheet*)This, *(int*)((byte*)This + 23868));
+        CBCGPPropertySheet_DeleteImage((CBCGPPropertySheet*)This, *(int*)((byte*)This + 23872));
+        CBCGPPropertySheet_DeleteImage((CBCGPPropertySheet*)This, *(int*)((byte*)This + 23876));
+        CBCGPPropertySheet_DeleteImage((CBCGPPropertySheet*)This, *(int*)((byte*)This + 23880));
+    }
+
+    internal static CObject* CSPSummaryPage_CreateObject()
+    {
+        // 1680 bytes is the size of the summary page allocation. It is freed only if construction
+        // throws.
+        CSPSummaryPage* pMemory = (CSPSummaryPage*)@new(1680u);
+        bool bRes = false;
+        CSPSummaryPage* pObject;
+
+        try
+        {
+            if (pMemory != null)
+            {
+                pObject = CSPSummaryPage_Construct(pMemory);
+                bRes = true;
+            }
+            else
+            {
+                pObject = null;
+                bRes = true;
+            }
+        }
+        finally
+        {
+            if (!bRes)
+                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteMemory), (void*)pMemory);
+        }
+
+        return (CObject*)pObject;
+    }
+
+    internal static CRuntimeClass* CSPSummaryPage_GetBaseClass()
+    {
+        return RuntimeClassCBCGPPropertyPage();
+    }
+
+    internal static void CSPSummaryPage_DoDataExchange(CSPSummaryPage* This, CDataExchange* pDX)
+    {
+        // Binds control 3001 to the member window at offset 496. The control must exist in the
+        // page template.
+        DDX_Control(pDX, 3001, (CWnd*)((byte*)This + 496));
+    }
+
+    internal static AFX_MSGMAP* CSPSummaryPage_GetMessageMap(CSPSummaryPage* This)
+    {
+        return GetMessageMapCSPSummaryPage();
+    }
+}
