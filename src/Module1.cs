@@ -1177,4 +1177,139 @@ internal unsafe partial class Module1
     {
         return GetMessageMapCSPSummaryPage();
     }
+
+    internal static void CWnd_Enable(CWnd* This, int bEnable)
+    {
+        if (bEnable != 0)
+            CWnd_EnableWindow(This);
+
+        else
+            CWnd_DisableWindow(This);
+    }
+
+    /// <summary>
+    /// The zeroed block already holds the four empty strings at 0, 4, 8 and 12.
+    /// </summary>
+    internal static CComputerInfo* CComputerInfo_Construct(CComputerInfo* p)
+    {
+        return p;
+    }
+
+    internal static CSysazoVisualManager* CSysazoVisualManager_Construct(CSysazoVisualManager* p)
+    {
+        return p;
+    }
+
+    /// <summary>
+    /// The brush at 740 and the font at 748 are the ones that OnCtlColor returns and selects.
+    /// </summary>
+    internal static CSPFinishPage* CSPFinishPage_Construct(CSPFinishPage* p)
+    {
+        CBrush_CreateSolidBrush((CBrush*)((byte*)p + 740), 0xFFFFFFu);
+        CFont_CreatePointFont((CFont*)((byte*)p + 748), 90);
+
+        return p;
+    }
+
+    /// <summary>
+    /// The server, login and password at 1664 to 1672 start empty and the authentication at 1676
+    /// at 0 (Windows). The server list is at 1680, the brush at 1724 and the font at 1732.
+    /// </summary>
+    internal static CSPInstancePage* CSPInstancePage_Construct(CSPInstancePage* p)
+    {
+        *(CServerNameList**)((byte*)p + 1680) = (CServerNameList*)@new(28u);
+        CBrush_CreateSolidBrush((CBrush*)((byte*)p + 1724), 0xFFFFFFu);
+        CFont_CreatePointFont((CFont*)((byte*)p + 1732), 90);
+
+        return p;
+    }
+
+    /// <summary>
+    /// The brush at 2448 and the font at 2456 are the ones that OnCtlColor returns and selects.
+    /// </summary>
+    internal static CSPInstanceCompInfo* CSPInstanceCompInfo_Construct(CSPInstanceCompInfo* p)
+    {
+        CBrush_CreateSolidBrush((CBrush*)((byte*)p + 2448), 0xFFFFFFu);
+        CFont_CreatePointFont((CFont*)((byte*)p + 2456), 90);
+
+        return p;
+    }
+
+    internal static CSPSummaryPage* CSPSummaryPage_Construct(CSPSummaryPage* p)
+    {
+        return p;
+    }
+
+    private static readonly AFX_MSGMAP* s_pMessageMapCSysazoMessageBox = AfxNewMessageMap(GetMessageMapCBCGPMessageBox(),
+        AfxMsgEntry(0x10u, AfxSig_v, (delegate*<CSysazoMessageBox*, void>)&AfxCloseMessageBoxCallBack));
+    private static readonly AFX_MSGMAP* s_pMessageMapCSPSheet = AfxNewMessageMap(GetMessageMapCBCGPPropertySheet());
+    private static readonly AFX_MSGMAP* s_pMessageMapCSPInstancePage = AfxNewMessageMap(GetMessageMapCBCGPPropertyPage(),
+        AfxMsgEntry(0x19u, AfxSig_hDWw, (delegate*<CSPInstancePage*, CDC*, CWnd*, uint, HBRUSH__*>)&CSPInstancePage_OnCtlColor));
+    private static readonly AFX_MSGMAP* s_pMessageMapCSPInstanceCompInfo = AfxNewMessageMap(GetMessageMapCBCGPPropertyPage(),
+        AfxMsgEntry(0x19u, AfxSig_hDWw, (delegate*<CSPInstanceCompInfo*, CDC*, CWnd*, uint, HBRUSH__*>)&CSPInstanceCompInfo_OnCtlColor),
+        AfxMsgEntry(0x2u, AfxSig_v, (delegate*<CSPInstanceCompInfo*, void>)&CSPInstanceCompInfo_OnDestroy));
+    private static readonly AFX_MSGMAP* s_pMessageMapCSPFinishPage = AfxNewMessageMap(GetMessageMapCBCGPPropertyPage(),
+        AfxMsgEntry(0x19u, AfxSig_hDWw, (delegate*<CSPFinishPage*, CDC*, CWnd*, uint, HBRUSH__*>)&CSPFinishPage_OnCtlColor));
+    private static readonly AFX_MSGMAP* s_pMessageMapCSPSummaryPage = AfxNewMessageMap(GetMessageMapCBCGPPropertyPage());
+
+    internal static AFX_MSGMAP* GetMessageMapCSysazoMessageBox()
+    {
+        return s_pMessageMapCSysazoMessageBox;
+    }
+
+    internal static AFX_MSGMAP* GetMessageMapCSPSheet()
+    {
+        return s_pMessageMapCSPSheet;
+    }
+
+    internal static AFX_MSGMAP* GetMessageMapCSPInstancePage()
+    {
+        return s_pMessageMapCSPInstancePage;
+    }
+
+    internal static AFX_MSGMAP* GetMessageMapCSPInstanceCompInfo()
+    {
+        return s_pMessageMapCSPInstanceCompInfo;
+    }
+
+    internal static AFX_MSGMAP* GetMessageMapCSPFinishPage()
+    {
+        return s_pMessageMapCSPFinishPage;
+    }
+
+    internal static AFX_MSGMAP* GetMessageMapCSPSummaryPage()
+    {
+        return s_pMessageMapCSPSummaryPage;
+    }
+
+    internal static void DrawSheetBackground(CDC* pDC, CRect rect, uint refColor)
+    {
+        CDC_FillSolidRect(pDC, &rect, refColor);
+    }
+
+    internal static void CInstalUninstalSP_PrepareServer(CInstalUninstalSP* This, ushort* rwAthentication, ATL.CStringT* rstrServerName, ATL.CStringT* rstrUserName, ATL.CStringT* rstrPassword, CWnd* rpWnd)
+    {
+    }
+
+    internal static void CInstalUninstalSP_PrepareDatabase(CInstalUninstalSP* This, ushort* rwAthentication, ATL.CStringT* rstrServerName, ATL.CStringT* rstrUserName, ATL.CStringT* rstrPassword, CWnd* rpWnd)
+    {
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool CInstalUninstalSP_AddUninstalOnLocal(CInstalUninstalSP* This, ushort* rwAthentication, ATL.CStringT* rstrServerName, ATL.CStringT* rstrUserName, ATL.CStringT* rstrPassword, CWnd* rpWnd)
+    {
+        return false;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool CInstalUninstalSP_AddUninstalOnRemote(CInstalUninstalSP* This, ushort* rwAthentication, ATL.CStringT* rstrServerName, ATL.CStringT* rstrUserName, ATL.CStringT* rstrPassword, CWnd* rpWnd)
+    {
+        return false;
+    }
+
+    internal static int Main(string[] rgArgs)
+    {
+        System.Console.WriteLine("usage: install|uninstall <SP DLL folder> <server> [<login> <password>] [<domain> <computer> <user> <password>]");
+        return 2;
+    }
 }
