@@ -32,9 +32,9 @@ internal unsafe partial class Module1
     internal static CWnd** GetPtrInArray(CWndArray* This, int nIndex)
     {
         // The index must lie in [0, count), where the count is the int at offset 8 and the element
-        // buffer is at offset 4.
+        // buffer is at offset 16.
         if (nIndex >= 0 && nIndex < *(int*)((byte*)This + 8))
-            return *(CWnd***)((byte*)This + 4) + nIndex;
+            return *(CWnd***)((byte*)This + 16) + nIndex;
 
         // An out-of-range index throws. The null return after the throw is only reached if the
         // throw returns.
@@ -144,15 +144,13 @@ internal unsafe partial class Module1
         {
             while (nRemaining > 0u)
             {
-                // Each chunk is capped at 0x1FFFFFFF elements so that chunk * 4 still fits in a
-                // uint. For example, 536870911 * 4 = 2147483644, while 536870912 * 4 would wrap to
-                // 0.
+                // Each chunk is capped at 0x1FFFFFFF elements.
                 uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
-                // Each element is a 4-byte pointer, so the raw pointer values are written, not the
-                // windows they point to.
-                _AfxWriteArchive(ar, (void*)pData, nChunk * 4u);
+                // Each element is a pointer, so the raw pointer values are written, not the windows
+                // they point to.
+                _AfxWriteArchive(ar, (void*)pData, nChunk * (uint)sizeof(CWnd*));
                 nRemaining -= nChunk;
-                pData = (CWnd**)((byte*)pData + nChunk * 4u);
+                pData = (CWnd**)((byte*)pData + nChunk * (uint)sizeof(CWnd*));
             }
         }
         else
@@ -160,7 +158,7 @@ internal unsafe partial class Module1
             while (nRemaining > 0u)
             {
                 uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
-                uint nBytes = nChunk * 4u;
+                uint nBytes = nChunk * (uint)sizeof(void*);
 
                 // A short read means the archive ended early. This throws
                 // CArchiveException::endOfFile (cause 3), so partial data is never reported as
@@ -195,7 +193,7 @@ internal unsafe partial class Module1
 
         // The buffer and the count are read again after the resize, because SetSize may reallocate
         // the buffer.
-        SerializeElements(ar, *(CWnd***)((byte*)This + 4), *(int*)((byte*)This + 8));
+        SerializeElements(ar, *(CWnd***)((byte*)This + 16), *(int*)((byte*)This + 8));
     }
 
     internal static void CObject_AssertValid(CObject* This)
@@ -304,9 +302,9 @@ internal unsafe partial class Module1
             while (nRemaining > 0u)
             {
                 uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
-                _AfxWriteArchive(ar, (void*)pData, nChunk * 4u);
+                _AfxWriteArchive(ar, (void*)pData, nChunk * (uint)sizeof(CBCGPButton*));
                 nRemaining -= nChunk;
-                pData = (CBCGPButton**)((byte*)pData + nChunk * 4u);
+                pData = (CBCGPButton**)((byte*)pData + nChunk * (uint)sizeof(CBCGPButton*));
             }
         }
         else
@@ -314,7 +312,7 @@ internal unsafe partial class Module1
             while (nRemaining > 0u)
             {
                 uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
-                uint nBytes = nChunk * 4u;
+                uint nBytes = nChunk * (uint)sizeof(void*);
 
                 if (_AfxReadArchive(ar, (void*)pData, nBytes) != nBytes)
                 {
@@ -343,7 +341,7 @@ internal unsafe partial class Module1
         // All nodes live in the CPlex block chain, so freeing the chain releases every node at
         // once. The pointer is then cleared so that a second call does nothing.
         CPlex_FreeDataChain(*(void**)((byte*)This + 20));
-        *(int*)((byte*)This + 20) = 0;
+        *(void**)((byte*)This + 20) = null;
     }
 
     /// <summary>
@@ -671,11 +669,11 @@ internal unsafe partial class Module1
         // The same reset as the button list: fields are zeroed, then the CPlex chain is freed and
         // its pointer cleared.
         CPlex_FreeDataChain(*(void**)((byte*)This + 20));
-        *(int*)((byte*)This + 20) = 0;
+        *(void**)((byte*)This + 20) = null;
     }
 
     /// <summary>
-    /// Pointers to server entries are archived as raw 4-byte values, in chunks of at most
+    /// Pointers to server entries are archived as raw pointer values, in chunks of at most
     /// 0x1FFFFFFF elements.
     /// </summary>
     internal static void SerializeElements(CArchive* ar, CServerName** pElements, int nCount)
@@ -691,9 +689,9 @@ internal unsafe partial class Module1
             while (nRemaining > 0u)
             {
                 uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
-                _AfxWriteArchive(ar, (void*)pData, nChunk * 4u);
+                _AfxWriteArchive(ar, (void*)pData, nChunk * (uint)sizeof(CServerName*));
                 nRemaining -= nChunk;
-                pData = (CServerName**)((byte*)pData + nChunk * 4u);
+                pData = (CServerName**)((byte*)pData + nChunk * (uint)sizeof(CServerName*));
             }
         }
         else
@@ -701,7 +699,7 @@ internal unsafe partial class Module1
             while (nRemaining > 0u)
             {
                 uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
-                uint nBytes = nChunk * 4u;
+                uint nBytes = nChunk * (uint)sizeof(void*);
 
                 if (_AfxReadArchive(ar, (void*)pData, nBytes) != nBytes)
                 {
@@ -722,7 +720,7 @@ internal unsafe partial class Module1
 
     internal static CServerNameList* CAddSPThreadData_GetServerNameList(CAddSPThreadData* This)
     {
-        return *(CServerNameList**)((byte*)This + 8);
+        return *(CServerNameList**)((byte*)This + 28);
     }
 
     /// <summary>
@@ -730,7 +728,7 @@ internal unsafe partial class Module1
     /// </summary>
     internal static void CAddSPThreadData_SetServerNameList(CAddSPThreadData* This, CServerNameList* rpServerNameList)
     {
-        *(CServerNameList**)((byte*)This + 8) = rpServerNameList;
+        *(CServerNameList**)((byte*)This + 28) = rpServerNameList;
     }
 
     /// <summary>
@@ -827,7 +825,7 @@ internal unsafe partial class Module1
 
     internal static void CAddSPThreadData_SetIsDotNetFrmWrk4p0Exist(CAddSPThreadData* This, int blIsDNetFrmWrk4p0Exist)
     {
-        *(int*)((byte*)This + 24) = blIsDNetFrmWrk4p0Exist;
+        *(int*)((byte*)This + 36) = blIsDNetFrmWrk4p0Exist;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -958,7 +956,7 @@ internal unsafe partial class Module1
     }
 
     /// <summary>
-    /// Window handles are archived as raw 4-byte values in chunks of at most 0x1FFFFFFF elements,
+    /// Window handles are archived as raw pointer values in chunks of at most 0x1FFFFFFF elements,
     /// and a short read throws endOfFile.
     /// </summary>
     internal static void SerializeElements(CArchive* ar, HWND__** pElements, int nCount)
@@ -974,9 +972,9 @@ internal unsafe partial class Module1
             while (nRemaining > 0u)
             {
                 uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
-                _AfxWriteArchive(ar, (void*)pData, nChunk * 4u);
+                _AfxWriteArchive(ar, (void*)pData, nChunk * (uint)sizeof(HWND__*));
                 nRemaining -= nChunk;
-                pData = (HWND__**)((byte*)pData + nChunk * 4u);
+                pData = (HWND__**)((byte*)pData + nChunk * (uint)sizeof(HWND__*));
             }
         }
         else
@@ -984,7 +982,7 @@ internal unsafe partial class Module1
             while (nRemaining > 0u)
             {
                 uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
-                uint nBytes = nChunk * 4u;
+                uint nBytes = nChunk * (uint)sizeof(void*);
 
                 if (_AfxReadArchive(ar, (void*)pData, nBytes) != nBytes)
                 {
@@ -1013,7 +1011,7 @@ internal unsafe partial class Module1
         *(int*)((byte*)This + 4) = 0;
 
         CPlex_FreeDataChain(*(void**)((byte*)This + 20));
-        *(int*)((byte*)This + 20) = 0;
+        *(void**)((byte*)This + 20) = null;
     }
 
     internal static CRuntimeClass* CSPSheet_GetBaseClass()

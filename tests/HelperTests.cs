@@ -8,6 +8,7 @@ public unsafe class HelperTests
         CWndArray* pArray = (CWndArray*)Module1.@new(32u);
         Module1.CWndArray_SetSize(pArray, 2, -1);
 
+        Assert.True(Module1.GetPtrInArray(pArray, 1) == *(CWnd***)((byte*)pArray + 16) + 1);
         Assert.Throws<CInvalidArgException>(() => Module1.GetPtrInArray(pArray, 2));
         Assert.Throws<CInvalidArgException>(() => Module1.GetPtrInArray(pArray, -1));
     }
