@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.InteropServices;
 
 using Microsoft.SqlServer.Management.Smo;
@@ -1285,24 +1286,154 @@ internal unsafe partial class Module1
         CDC_FillSolidRect(pDC, &rect, refColor);
     }
 
-    internal static void CInstalUninstalSP_PrepareServer(CInstalUninstalSP* This, ushort* rwAthentication, ATL.CStringT* rstrServerName, ATL.CStringT* rstrUserName, ATL.CStringT* rstrPassword, CWnd* rpWnd)
+    internal static CSysazoMessageBox* CSysazoMessageBox_Construct(CSysazoMessageBox* p, CWnd* pParentWnd, ATL.CStringT* rstrText, ATL.CStringT* rstrCaption)
     {
+        // 0x10 is MB_ICONERROR.
+        CBCGPMessageBox_Construct((CBCGPMessageBox*)p, pParentWnd, rstrText, rstrCaption, 0x10u);
+
+        return p;
     }
 
+    private static bool IsSqlError(Exception ex)
+    {
+        return ex is SqlServerManagementException || ex is ConnectionException || ex is Microsoft.Data.SqlClient.SqlException;
+    }
+
+    /// <summary>
+    /// Shows the error, with the messages of its inner exceptions, in the program's own message
+    /// box parented by rpWnd.
+    /// </summary>
+    internal static void CInstalUninstalSP_ShowError(CWnd* rpWnd, Exception ex)
+    {
+        ATL.CStringT strText;
+        ATL.CStringT strCaption;
+        string strMessage = ex.Message;
+
+        for (Exception exInner = ex.InnerException; exInner != null; exInner = exInner.InnerException)
+            strMessage += " " + exInner.Message;
+
+        CString_SetString(&strText, strMessage);
+        CString_SetString(&strCaption, "Error");
+        CSysazoMessageBox* pBox = CSysazoMessageBox_Construct((CSysazoMessageBox*)@new(64u), rpWnd, &strText, &strCaption);
+        CBCGPMessageBox_DoModal((CBCGPMessageBox*)pBox, AfxGetMessageMap(pBox));
+        delete((void*)pBox);
+    }
+
+    /// <summary>
+    /// The SMO Server of PrepareServer is kept at +24 as a GCHandle, the way gcroot keeps one.
+    /// </summary>
+    private static Server CInstalUninstalSP_GetServer(CInstalUninstalSP* This)
+    {
+        return (Server)GCHandle.FromIntPtr(*(nint*)((byte*)This + 24)).Target;
+    }
+
+    /// <summary>
+    /// Authentication 0 is Windows and 1 an SQL login. Windows authentication for a server on a
+    /// remote computer runs as the computer info's account (domain\user). CLR integration is
+    /// turned on.
+    /// </summary>
+    internal static void CInstalUninstalSP_PrepareServer(CInstalUninstalSP* This, ushort* rwAthentication, ATL.CStringT* rstrServerName, ATL.CStringT* rstrUserName, ATL.CStringT* rstrPassword, CWnd* rpWnd)
+    {
+        ServerConnection connection = new ServerConnection(CString_GetString(rstrServerName));
+        connection.LoginSecure = *rwAthentication == 0;
+
+        if (*rwAthentication != 0)
+        {
+            connection.Login = CString_GetString(rstrUserName);
+            connection.Password = CString_GetString(rstrPassword);
+        }
+
+        else if (*(int*)((byte*)This + 8) != 0)
+        {
+            CComputerInfo* pInfo = *(CComputerInfo**)((byte*)This + 12);
+            connection.ConnectAsUser = true;
+            connection.ConnectAsUserName = CString_GetString((ATL.CStringT*)pInfo) + "\\" + CString_GetString((ATL.CStringT*)((byte*)pInfo + 8));
+            connection.ConnectAsUserPassword = CString_GetString((ATL.CStringT*)((byte*)pInfo + 12));
+        }
+
+        Server server = new Server(connection);
+        *(nint*)((byte*)This + 24) = GCHandle.ToIntPtr(GCHandle.Alloc(server));
+
+        try
+        {
+            server.Configuration.IsSqlClrEnabled.ConfigValue = 1;
+            server.Configuration.Alter();
+        }
+        catch (Exception ex) when (IsSqlError(ex))
+        {
+            CInstalUninstalSP_ShowError(rpWnd, ex);
+        }
+    }
+
+    /// <summary>
+    /// master, which receives the assemblies, is set to trust them.
+    /// </summary>
     internal static void CInstalUninstalSP_PrepareDatabase(CInstalUninstalSP* This, ushort* rwAthentication, ATL.CStringT* rstrServerName, ATL.CStringT* rstrUserName, ATL.CStringT* rstrPassword, CWnd* rpWnd)
     {
+        try
+        {
+            Database database = CInstalUninstalSP_GetServer(This).Databases["master"];
+            database.Trustworthy = true;
+            database.Alter();
+        }
+        catch (Exception ex) when (IsSqlError(ex))
+        {
+            CInstalUninstalSP_ShowError(rpWnd, ex);
+        }
+    }
+
+    /// <summary>
+    /// The sheet rpWnd says install or uninstall. Install makes each *.dll of the folder at +4 an
+    /// UNSAFE assembly of master named after its file: from its path, which a server on this
+    /// computer reads, or from its bytes sent to a remote one. Uninstall drops each such assembly
+    /// that exists. True when every DLL went through.
+    /// </summary>
+    private static bool CInstalUninstalSP_AddUninstalAssemblies(CInstalUninstalSP* This, CWnd* rpWnd, bool blIsRemote)
+    {
+        try
+        {
+            Database database = CInstalUninstalSP_GetServer(This).Databases["master"];
+            int blIsToInstall = CSPSheet_IsToInstallUninstal((CSPSheet*)rpWnd);
+
+            foreach (string strDllPath in System.IO.Directory.GetFiles(CString_GetString((ATL.CStringT*)((byte*)This + 4)), "*.dll"))
+            {
+                string strName = System.IO.Path.GetFileNameWithoutExtension(strDllPath);
+
+                if (blIsToInstall == 0)
+                    database.Assemblies[strName]?.Drop();
+
+                else
+                {
+                    SqlAssembly assembly = new SqlAssembly(database, strName);
+                    assembly.AssemblySecurityLevel = AssemblySecurityLevel.Unrestricted;
+
+                    if (blIsRemote)
+                        assembly.Create(new string[] { strDllPath });
+
+                    else
+                        assembly.Create(strDllPath);
+                }
+            }
+
+            return true;
+        }
+        catch (Exception ex) when (IsSqlError(ex))
+        {
+            CInstalUninstalSP_ShowError(rpWnd, ex);
+            return false;
+        }
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool CInstalUninstalSP_AddUninstalOnLocal(CInstalUninstalSP* This, ushort* rwAthentication, ATL.CStringT* rstrServerName, ATL.CStringT* rstrUserName, ATL.CStringT* rstrPassword, CWnd* rpWnd)
     {
-        return false;
+        return CInstalUninstalSP_AddUninstalAssemblies(This, rpWnd, false);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool CInstalUninstalSP_AddUninstalOnRemote(CInstalUninstalSP* This, ushort* rwAthentication, ATL.CStringT* rstrServerName, ATL.CStringT* rstrUserName, ATL.CStringT* rstrPassword, CWnd* rpWnd)
     {
-        return false;
+        return CInstalUninstalSP_AddUninstalAssemblies(This, rpWnd, true);
     }
 
     internal static int Main(string[] rgArgs)
