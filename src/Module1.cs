@@ -1241,7 +1241,8 @@ internal unsafe partial class Module1
 
     private static readonly AFX_MSGMAP* s_pMessageMapCSysazoMessageBox = AfxNewMessageMap(GetMessageMapCBCGPMessageBox(),
         AfxMsgEntry(0x10u, AfxSig_v, (delegate*<CSysazoMessageBox*, void>)&AfxCloseMessageBoxCallBack));
-    private static readonly AFX_MSGMAP* s_pMessageMapCSPSheet = AfxNewMessageMap(GetMessageMapCBCGPPropertySheet());
+    private static readonly AFX_MSGMAP* s_pMessageMapCSPSheet = AfxNewMessageMap(GetMessageMapCBCGPPropertySheet(),
+        AfxMsgEntry(0x401u, AfxSig_lwl, (delegate*<CSPSheet*, ulong, long, long>)&CSPSheet_OnInstalUninstal));
     private static readonly AFX_MSGMAP* s_pMessageMapCSPInstancePage = AfxNewMessageMap(GetMessageMapCBCGPPropertyPage(),
         AfxMsgEntry(0x19u, AfxSig_hDWw, (delegate*<CSPInstancePage*, CDC*, CWnd*, uint, HBRUSH__*>)&CSPInstancePage_OnCtlColor));
     private static readonly AFX_MSGMAP* s_pMessageMapCSPInstanceCompInfo = AfxNewMessageMap(GetMessageMapCBCGPPropertyPage(),
@@ -1436,9 +1437,161 @@ internal unsafe partial class Module1
         return CInstalUninstalSP_AddUninstalAssemblies(This, rpWnd, true);
     }
 
+    /// <summary>
+    /// The sheet keeps its five image indices at 23864 to 23880 and the pages that it makes at
+    /// 23936 (instance), 23944 (computer info), 23952 (summary) and 23960 (finish).
+    /// </summary>
+    internal static CSPSheet* CSPSheet_Construct(CSPSheet* p)
+    {
+        for (int nImage = 0; nImage < 5; nImage++)
+            *(int*)((byte*)p + 23864 + 4 * nImage) = CBCGPPropertySheet_AddImage((CBCGPPropertySheet*)p, 301u + (uint)nImage);
+
+        *(CObject**)((byte*)p + 23936) = CSPInstancePage_CreateObject();
+        *(CSPInstanceCompInfo**)((byte*)p + 23944) = CSPInstanceCompInfo_Construct((CSPInstanceCompInfo*)@new(2464u));
+        *(CObject**)((byte*)p + 23952) = CSPSummaryPage_CreateObject();
+        *(CObject**)((byte*)p + 23960) = CSPFinishPage_CreateObject();
+        CBCGPPropertySheet_Create((CBCGPPropertySheet*)p, null);
+
+        return p;
+    }
+
+    /// <summary>
+    /// The worker's result, posted as WM_USER + 1 with the status in wParam: it is stored, the
+    /// images are removed and the finish page is shown.
+    /// </summary>
+    internal static long CSPSheet_OnInstalUninstal(CSPSheet* This, ulong wParam, long lParam)
+    {
+        CSPSheet_SetInstalUninstalStatus(This, (int)wParam);
+        CSPSheet_RemoveImage(This);
+        CSPFinishPage_OnSetActive(*(CSPFinishPage**)((byte*)This + 23960));
+
+        return 0;
+    }
+
+    /// <summary>
+    /// The worker thread: each server of the list is installed or uninstalled, and its status is
+    /// stored and posted to the parent sheet.
+    /// </summary>
+    internal static uint CAddSPThreadData_ThreadProc(void* pParam)
+    {
+        CAddSPThreadData* pData = (CAddSPThreadData*)pParam;
+        CWnd* pParent = CAddSPThreadData_GetParentWnd(pData);
+        CServerNameList.CNode* pNode = *(CServerNameList.CNode**)((byte*)CAddSPThreadData_GetServerNameList(pData) + 4);
+
+        for (; pNode != null; pNode = *(CServerNameList.CNode**)pNode)
+        {
+            CServerName* pServer = *(CServerName**)((byte*)pNode + 16);
+            CInstalUninstalSP* pInstaller = (CInstalUninstalSP*)@new(32u);
+            CComputerInfo* pInfo = CComputerInfo_Construct((CComputerInfo*)@new(16u));
+            ushort wAuthentication;
+            ATL.CStringT strFolder, strServer, strLogin, strPassword, strAction;
+
+            CAddSPThreadData_GetSPDllDirPath(pData, &strFolder);
+            CAddSPThreadData_GetComputerInfo(pData, pInfo);
+            CServerName_GetServerNameDetails(pServer, &wAuthentication, &strServer, &strLogin, &strPassword, &strAction);
+            CInstalUninstalSP_SetSPDllDirPath(pInstaller, &strFolder);
+            CInstalUninstalSP_SetServerComputerLocation(pInstaller, CServerName_GetServerComputerLocation(pServer));
+            CInstalUninstalSP_SetComputerInfo(pInstaller, pInfo);
+
+            int bStatus = CInstalUninstalSP_AddUninstalDllSP(pInstaller, &wAuthentication, &strServer, &strLogin, &strPassword, pParent) ? 1 : 0;
+            CAddSPThreadData_SetInstalUninstalStatus(pData, bStatus);
+            CSPSheet_PostInstalUninstal((CSPSheet*)pParent, 0x401u, bStatus);
+        }
+
+        return 0;
+    }
+
+    /// <summary>
+    /// The start, standing for the user's clicks through the wizard: install|uninstall, the SP DLL
+    /// folder, the server, then the login and password of an SQL login, then the domain, computer,
+    /// user and password of a remote computer.
+    /// </summary>
     internal static int Main(string[] rgArgs)
     {
-        System.Console.WriteLine("usage: install|uninstall <SP DLL folder> <server> [<login> <password>] [<domain> <computer> <user> <password>]");
-        return 2;
+        int nCount = rgArgs.Length;
+
+        if (nCount < 3 || nCount > 9 || nCount % 2 == 0 || (rgArgs[0] != "install" && rgArgs[0] != "uninstall"))
+        {
+            Console.WriteLine("usage: install|uninstall <SP DLL folder> <server> [<login> <password>] [<domain> <computer> <user> <password>]");
+            return 2;
+        }
+
+        bool blIsSqlLogin = nCount == 5 || nCount == 9;
+        bool blIsRemote = nCount >= 7;
+        ATL.CStringT* rgstrArgs = (ATL.CStringT*)@new(36u);
+
+        for (int nArg = 0; nArg < nCount; nArg++)
+            CString_SetString(&rgstrArgs[nArg], rgArgs[nArg]);
+
+        CBCGPVisualManager_SetDefaultManager(CSysazoVisualManager_CreateObject());
+        CSPRegDllApp* pApp = (CSPRegDllApp*)@new(176u);
+        CSPSheet* pSheet = CSPSheet_Construct((CSPSheet*)@new(23968u));
+        CSPInstancePage* pPage = *(CSPInstancePage**)((byte*)pSheet + 23936);
+        CSPSheet_SetSPDllDirPath(pSheet, &rgstrArgs[1]);
+        CSPSheet_SetToInstallUninstal(pSheet, rgArgs[0] == "install" ? 1 : 0);
+
+        // The instance page: the user types the server, login and password and picks the
+        // authentication (0 Windows, 1 SQL login), then goes on.
+        CBCGPPropertyPage_OnSetActive((CBCGPPropertyPage*)pPage);
+        SetWindowTextW(*(HWND__**)((byte*)CWnd_GetDlgItem((CWnd*)pPage, 3015) + 32), rgArgs[2]);
+        SetWindowTextW(*(HWND__**)((byte*)CWnd_GetDlgItem((CWnd*)pPage, 3006) + 32), blIsSqlLogin ? rgArgs[3] : "");
+        SetWindowTextW(*(HWND__**)((byte*)CWnd_GetDlgItem((CWnd*)pPage, 3005) + 32), blIsSqlLogin ? rgArgs[4] : "");
+        CButton_SetCheck((CButton*)CWnd_GetDlgItem((CWnd*)pPage, 3003), blIsSqlLogin ? 0 : 1);
+        CButton_SetCheck((CButton*)CWnd_GetDlgItem((CWnd*)pPage, 3004), blIsSqlLogin ? 1 : 0);
+
+        CDataExchange dx = new CDataExchange { m_bSaveAndValidate = 1, m_pDlgWnd = (CWnd*)pPage };
+        CSPInstancePage_DoDataExchange(pPage, &dx);
+        CSPInstancePage_OnRbOption(pPage, (int*)((byte*)pPage + 1676));
+
+        ushort wAuthentication = (ushort)*(int*)((byte*)pPage + 1676);
+        ATL.CStringT* pstrServer = (ATL.CStringT*)((byte*)pPage + 1664);
+        CSPSheet_SetLoginDetails(pSheet, pstrServer, pstrServer + 1, pstrServer + 2, wAuthentication == 0);
+
+        CServerName* pServer = (CServerName*)@new(28u);
+        CServerName_SetServerNameDetails(pServer, &wAuthentication, pstrServer, pstrServer + 1, pstrServer + 2, &rgstrArgs[0]);
+        CServerName_SetServerComputerLocation(pServer, blIsRemote ? ENServerComputerLocation.enRemoteComputer : ENServerComputerLocation.enThisComputer);
+        CServerNameList_AddTail(CSPInstancePage_GetServerNameList(pPage), pServer);
+
+        if (blIsRemote)
+        {
+            ATL.CStringT* pstrDomain = &rgstrArgs[nCount - 4];
+            CBCGPPropertyPage_OnSetActive(*(CBCGPPropertyPage**)((byte*)pSheet + 23944));
+            CSPSheet_SetServerDomainDetails(pSheet, pstrDomain, pstrDomain + 1, pstrDomain + 2, pstrDomain + 3);
+            CSPSheet_SetLocalServer(pSheet, 0);
+        }
+
+        else
+            CSPSheet_SetLocalServer(pSheet, 1);
+
+        CBCGPPropertyPage_OnSetActive(*(CBCGPPropertyPage**)((byte*)pSheet + 23952));
+
+        // The summary page's Finish: the worker gets the sheet, the server list, the folder and the
+        // computer info.
+        CAddSPThreadData* pData = (CAddSPThreadData*)@new(40u);
+        CComputerInfo* pInfo = CComputerInfo_Construct((CComputerInfo*)@new(16u));
+        ATL.CStringT* rgstrDomain = (ATL.CStringT*)@new(16u);
+        CSPSheet_GetServerDomainDetails(pSheet, rgstrDomain, rgstrDomain + 1, rgstrDomain + 2, rgstrDomain + 3);
+        CComputerInfo_SetSADetails(pInfo, rgstrDomain, rgstrDomain + 1, rgstrDomain + 2, rgstrDomain + 3);
+        CAddSPThreadData_SetParentWnd(pData, (CWnd*)pSheet);
+        CAddSPThreadData_SetServerNameList(pData, CSPInstancePage_GetServerNameList(pPage));
+        CAddSPThreadData_SetSPDllDirPath(pData, &rgstrArgs[1]);
+        CAddSPThreadData_SetComputerInfo(pData, pInfo);
+        CAddSPThreadData_SetIsDotNetFrmWrk4p0Exist(pData, Environment.Version.Major >= 4 ? 1 : 0);
+
+        CWinThread* pThread = AfxBeginThread(&CAddSPThreadData_ThreadProc, pData);
+        WaitForSingleObject(pThread->m_hThread, 0xFFFFFFFFu);
+
+        tagMSG msg;
+        long lResult;
+
+        while (PeekMessageW(&msg, *(HWND__**)((byte*)pSheet + 32)) != 0)
+            CWnd_OnWndMsg((CWnd*)pSheet, CSPSheet_GetMessageMap(pSheet), msg.message, msg.wParam, msg.lParam, &lResult);
+
+        CSPSheet_GetLoginDetails(pSheet, pstrServer);
+        int bStatus = CSPSheet_GetInstalUninstalStatus(pSheet);
+        Console.WriteLine(rgArgs[0] + " on " + CString_GetString(pstrServer) + ": " + (bStatus != 0 ? "succeeded" : "failed"));
+        CServerNameList_FreeNodes(CSPInstancePage_GetServerNameList(pPage));
+
+        return bStatus != 0 ? 0 : 1;
     }
 }

@@ -89,4 +89,24 @@ public unsafe class PageTests
         Assert.Equal(3001, Module1.CWnd_GetDlgCtrlID((CWnd*)((byte*)pSummary + 496)));
         Assert.True(Module1.CWnd_GetDlgItem((CWnd*)pFinish, 3014) == (CWnd*)((byte*)pFinish + 496));
     }
+
+    [Fact]
+    public void SheetHandlesThePostedResultThroughItsMessageMap()
+    {
+        CSPSheet* pSheet = Module1.CSPSheet_Construct((CSPSheet*)Module1.@new(23968u));
+        HWND__* hSheet = *(HWND__**)((byte*)pSheet + 32);
+        CSPFinishPage* pFinish = *(CSPFinishPage**)((byte*)pSheet + 23960);
+        tagMSG msg;
+        long lResult;
+
+        Module1.CSPSheet_PostInstalUninstal(pSheet, 0x401u, 1);
+        Assert.Equal(0, Module1.CSPSheet_GetInstalUninstalStatus(pSheet));
+        Assert.Equal(1, Module1.PeekMessageW(&msg, hSheet));
+        Assert.Equal(1, Module1.CWnd_OnWndMsg((CWnd*)pSheet, Module1.CSPSheet_GetMessageMap(pSheet), msg.message, msg.wParam, msg.lParam, &lResult));
+
+        Assert.Equal(0, Module1.PeekMessageW(&msg, hSheet));
+        Assert.Equal(1, Module1.CSPSheet_GetInstalUninstalStatus(pSheet));
+        Assert.Equal(new uint[5], Module1.s_mapSheetImages[(nint)pSheet]);
+        Assert.NotNull(Module1.WndFind(*(HWND__**)((byte*)pFinish + 32)));
+    }
 }

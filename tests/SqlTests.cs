@@ -38,7 +38,7 @@ public unsafe class SqlTests
     [Fact]
     public void AddUninstalDllSPFailsOnAServerThatDoesNotAnswerAndSaysSo()
     {
-        CSPSheet* pSheet = (CSPSheet*)Module1.@new(23968u);
+        CSPSheet* pSheet = Module1.CSPSheet_Construct((CSPSheet*)Module1.@new(23968u));
         Module1.CSPSheet_SetToInstallUninstal(pSheet, 1);
         CInstalUninstalSP* pInstaller = (CInstalUninstalSP*)Module1.@new(32u);
         ATL.CStringT* rgStrings = (ATL.CStringT*)Module1.@new(12u);
