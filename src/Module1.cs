@@ -159,7 +159,7 @@ internal unsafe partial class Module1
             while (nRemaining > 0u)
             {
                 uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
-                uint nBytes = nChunk * (uint)sizeof(void*);
+                uint nBytes = nChunk * (uint)sizeof(CWnd*);
 
                 // A short read means the archive ended early. This throws
                 // CArchiveException::endOfFile (cause 3), so partial data is never reported as
@@ -313,7 +313,7 @@ internal unsafe partial class Module1
             while (nRemaining > 0u)
             {
                 uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
-                uint nBytes = nChunk * (uint)sizeof(void*);
+                uint nBytes = nChunk * (uint)sizeof(CBCGPButton*);
 
                 if (_AfxReadArchive(ar, (void*)pData, nBytes) != nBytes)
                 {
@@ -700,7 +700,7 @@ internal unsafe partial class Module1
             while (nRemaining > 0u)
             {
                 uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
-                uint nBytes = nChunk * (uint)sizeof(void*);
+                uint nBytes = nChunk * (uint)sizeof(CServerName*);
 
                 if (_AfxReadArchive(ar, (void*)pData, nBytes) != nBytes)
                 {
@@ -983,7 +983,7 @@ internal unsafe partial class Module1
             while (nRemaining > 0u)
             {
                 uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
-                uint nBytes = nChunk * (uint)sizeof(void*);
+                uint nBytes = nChunk * (uint)sizeof(HWND__*);
 
                 if (_AfxReadArchive(ar, (void*)pData, nBytes) != nBytes)
                 {

@@ -439,18 +439,15 @@ internal unsafe partial class Module1
     /// </summary>
     internal static CWnd* CWnd_GetDlgItem(CWnd* This, int nID)
     {
-        nint hParent = (nint)WndHandle(This);
-
         lock (s_lock)
         {
-            foreach (CWndState state in s_mapWindows.Values)
-            {
-                if (state.hParent == hParent && state.nID == nID)
-                    return (CWnd*)state.pWnd;
-            }
+            CWndState state = WndFindChild(This, nID);
+
+            if (state != null)
+                return (CWnd*)state.pWnd;
 
             CWnd* pChild = (CWnd*)@new(40u);
-            WndCreate(pChild, (HWND__*)hParent, nID);
+            WndCreate(pChild, WndHandle(This), nID);
             return pChild;
         }
     }

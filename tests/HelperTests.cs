@@ -52,4 +52,37 @@ public unsafe class HelperTests
         Module1.CSPRegDllApp_ApplyLook(null, &dc, rect, 0x123456u);
         Assert.Equal((30, 0x123456u), (Module1.s_mapDCs[(nint)dc.m_hDC].rectFill.right, Module1.s_mapDCs[(nint)dc.m_hDC].clrFill));
     }
+
+    [Fact]
+    public void WindowHelpersCreateByIdAndSetFontCheckAndEnabling()
+    {
+        CSPFinishPage* pFinish = (CSPFinishPage*)Module1.CSPFinishPage_CreateObject();
+        CDialog* pDialog = (CDialog*)Module1.@new(40u);
+        Assert.Equal(1, Module1.CSPFinishPage_OnSetActive(pFinish));
+        Assert.Equal(1, Module1.CDialog_Create(pDialog, 3000u, (CWnd*)pFinish));
+        CWnd* pButton = Module1.CWnd_GetDlgItem((CWnd*)pDialog, 3003);
+        Module1.CWndState state = Module1.WndFind(*(HWND__**)((byte*)pButton + 32));
+
+        Assert.Equal((nint)(*(HWND__**)((byte*)pFinish + 32)), Module1.WndFind(*(HWND__**)((byte*)pDialog + 32)).hParent);
+        Module1.CWnd_SetFont(pButton, (CFont*)((byte*)pFinish + 748), 1);
+        Assert.Equal(*(nint*)((byte*)pFinish + 752), state.hFont);
+        Module1.CWnd_SetFont(pButton, null, 1);
+        Assert.Equal(0, state.hFont);
+        Module1.CButton_SetCheck((CButton*)pButton, 1);
+        Assert.Equal(1, state.nCheck);
+        Module1.CWnd_DisableWindow(pButton);
+        Assert.False(state.blEnabled);
+        Module1.CWnd_EnableWindow(pButton);
+        Assert.True(state.blEnabled);
+    }
+
+    [Fact]
+    public void AppFlagsAreTheMaskedBits()
+    {
+        CWinApp app;
+        *(int*)((byte*)&app + 172) = 0x2A;
+
+        Assert.Equal((0x20, 0, 0x8, 0, 0x2, 0), (Module1.IsAutomation(&app), Module1.HasPermission(&app), Module1.IsInvisible(&app), Module1.CheckShellCommand(&app), Module1.IsFlag2Set(&app), Module1.IsFlag1Set(&app)));
+        Assert.Equal(5000u, Module1.CWinApp_GetActivateAppMsg(&app));
+    }
 }

@@ -109,4 +109,21 @@ public unsafe class PageTests
         Assert.Equal(new uint[5], Module1.s_mapSheetImages[(nint)pSheet]);
         Assert.NotNull(Module1.WndFind(*(HWND__**)((byte*)pFinish + 32)));
     }
+
+    [Fact]
+    public void ComputerInfoPageBindsItsControlAndGoesWithItsWindow()
+    {
+        CSPSheet* pSheet = Module1.CSPSheet_Construct((CSPSheet*)Module1.@new(23968u));
+        CSPInstanceCompInfo* pPage = *(CSPInstanceCompInfo**)((byte*)pSheet + 23944);
+        Module1.CBCGPPropertyPage_OnSetActive((CBCGPPropertyPage*)pPage);
+        CDataExchange dx = Exchange(pPage, 0);
+        Module1.CSPInstanceCompInfo_DoDataExchange(pPage, &dx);
+        HWND__* hControl = *(HWND__**)((byte*)pPage + 496 + 32);
+        long lResult = 0;
+
+        Assert.Equal(3018, Module1.CWnd_GetDlgCtrlID((CWnd*)((byte*)pPage + 496)));
+        Assert.Equal(1, Module1.CWnd_OnWndMsg((CWnd*)pPage, Module1.CSPInstanceCompInfo_GetMessageMap(pPage), 2u, 0, 0, &lResult));
+        Assert.True(*(HWND__**)((byte*)pPage + 32) == null);
+        Assert.Null(Module1.WndFind(hControl));
+    }
 }
