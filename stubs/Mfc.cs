@@ -515,9 +515,11 @@ internal unsafe partial class Module1
         {
             *value = -1;
 
-            for (int nIndex = 0; WndFindChild(pDlg, nIDC + nIndex) != null; nIndex++)
+            CWndState state;
+
+            for (int nIndex = 0; (state = WndFindChild(pDlg, nIDC + nIndex)) != null; nIndex++)
             {
-                if (WndFindChild(pDlg, nIDC + nIndex).nCheck == 1)
+                if (state.nCheck == 1)
                 {
                     *value = nIndex;
                     break;
@@ -622,19 +624,15 @@ internal unsafe partial class Module1
         }
     }
 
-    private static CDCState DCFind(CDC* pDC)
+    private static CDCState DCFind(HDC__* hDC)
     {
         lock (s_lock)
-            return s_mapDCs[(nint)pDC->m_hDC];
+            return s_mapDCs[(nint)hDC];
     }
 
     internal static void* SelectObject(HDC__* hDC, void* hObject)
     {
-        CDCState state;
-
-        lock (s_lock)
-            state = s_mapDCs[(nint)hDC];
-
+        CDCState state = DCFind(hDC);
         nint hOld = state.hSelected;
         state.hSelected = (nint)hObject;
         return (void*)hOld;
@@ -642,7 +640,7 @@ internal unsafe partial class Module1
 
     internal static int CDC_SetBkMode(CDC* This, int nBkMode)
     {
-        CDCState state = DCFind(This);
+        CDCState state = DCFind(This->m_hDC);
         int nOld = state.nBkMode;
 
         state.nBkMode = nBkMode;
@@ -651,7 +649,7 @@ internal unsafe partial class Module1
 
     internal static void CDC_FillSolidRect(CDC* This, CRect* lpRect, uint clr)
     {
-        CDCState state = DCFind(This);
+        CDCState state = DCFind(This->m_hDC);
 
         state.rectFill = *lpRect;
         state.clrFill = clr;
