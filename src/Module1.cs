@@ -264,9 +264,9 @@ internal unsafe partial class Module1
         return RuntimeClassVisualManagerBase();
     }
 
-    internal static int CSysazoVisualManager_OnFillTooltip(CSysazoVisualManager* This, CBCGPToolTipParams* _params, uint nType)
+    internal static int CSysazoVisualManager_OnFillTooltip(CSysazoVisualManager* This, CBCGPToolTipParams* pParams, uint nType)
     {
-        *(int*)((byte*)_params + 40) = 0;
+        *(int*)((byte*)pParams + 40) = 0;
         return 1;
     }
 
@@ -735,9 +735,9 @@ internal unsafe partial class Module1
     /// <summary>
     /// The parent window pointer is kept without ownership, and later reads return it unchanged.
     /// </summary>
-    internal static void CAddSPThreadData_SetParentWnd(CAddSPThreadData* This, CWnd* pPerent)
+    internal static void CAddSPThreadData_SetParentWnd(CAddSPThreadData* This, CWnd* pParent)
     {
-        *(CWnd**)((byte*)This + 4) = pPerent;
+        *(CWnd**)((byte*)This + 4) = pParent;
     }
 
     internal static CWnd* CAddSPThreadData_GetParentWnd(CAddSPThreadData* This)
@@ -804,12 +804,12 @@ internal unsafe partial class Module1
     /// All four strings are copied in the same field order used by SetSADetails. The method returns
     /// This so that assignments can be chained.
     /// </summary>
-    internal static CComputerInfo* CComputerInfo_Assign(CComputerInfo* This, CComputerInfo* A_0)
+    internal static CComputerInfo* CComputerInfo_Assign(CComputerInfo* This, CComputerInfo* crComputerInfo)
     {
-        CString_Assign((ATL.CStringT*)This, (ATL.CStringT*)A_0);
-        CString_Assign((ATL.CStringT*)((byte*)This + 4), (ATL.CStringT*)((byte*)A_0 + 4));
-        CString_Assign((ATL.CStringT*)((byte*)This + 8), (ATL.CStringT*)((byte*)A_0 + 8));
-        CString_Assign((ATL.CStringT*)((byte*)This + 12), (ATL.CStringT*)((byte*)A_0 + 12));
+        CString_Assign((ATL.CStringT*)This, (ATL.CStringT*)crComputerInfo);
+        CString_Assign((ATL.CStringT*)((byte*)This + 4), (ATL.CStringT*)((byte*)crComputerInfo + 4));
+        CString_Assign((ATL.CStringT*)((byte*)This + 8), (ATL.CStringT*)((byte*)crComputerInfo + 8));
+        CString_Assign((ATL.CStringT*)((byte*)This + 12), (ATL.CStringT*)((byte*)crComputerInfo + 12));
 
         return This;
     }
@@ -830,20 +830,20 @@ internal unsafe partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool CInstalUninstalSP_AddUninstalDllSP(CInstalUninstalSP* This, ushort* rwAthentication, ATL.CStringT* rstrServerName, ATL.CStringT* rstrUserName, ATL.CStringT* rstrPassword, CWnd* rpWnd)
+    internal static bool CInstalUninstalSP_AddUninstalDllSP(CInstalUninstalSP* This, ushort* rwAuthentication, ATL.CStringT* rstrServerName, ATL.CStringT* rstrUserName, ATL.CStringT* rstrPassword, CWnd* rpWnd)
     {
         // The server is prepared, then the database, before the install or uninstall runs. Both
         // steps use the same credentials.
-        CInstalUninstalSP_PrepareServer(This, rwAthentication, rstrServerName, rstrUserName, rstrPassword, rpWnd);
-        CInstalUninstalSP_PrepareDatabase(This, rwAthentication, rstrServerName, rstrUserName, rstrPassword, rpWnd);
+        CInstalUninstalSP_PrepareServer(This, rwAuthentication, rstrServerName, rstrUserName, rstrPassword, rpWnd);
+        CInstalUninstalSP_PrepareDatabase(This, rwAuthentication, rstrServerName, rstrUserName, rstrPassword, rpWnd);
 
         // A location value of 0 selects the local path, and any other value selects the remote
         // path.
         if (*(int*)((byte*)This + 8) == 0)
-            return CInstalUninstalSP_AddUninstalOnLocal(This, rwAthentication, rstrServerName, rstrUserName, rstrPassword, rpWnd);
+            return CInstalUninstalSP_AddUninstalOnLocal(This, rwAuthentication, rstrServerName, rstrUserName, rstrPassword, rpWnd);
 
         else
-            return CInstalUninstalSP_AddUninstalOnRemote(This, rwAthentication, rstrServerName, rstrUserName, rstrPassword, rpWnd);
+            return CInstalUninstalSP_AddUninstalOnRemote(This, rwAuthentication, rstrServerName, rstrUserName, rstrPassword, rpWnd);
     }
 
     internal static void CInstalUninstalSP_SetSPDllDirPath(CInstalUninstalSP* This, ATL.CStringT* rstrSPDllDirPath)
@@ -1333,12 +1333,12 @@ internal unsafe partial class Module1
     /// remote computer runs as the computer info's account (domain\user). CLR integration is
     /// turned on.
     /// </summary>
-    internal static void CInstalUninstalSP_PrepareServer(CInstalUninstalSP* This, ushort* rwAthentication, ATL.CStringT* rstrServerName, ATL.CStringT* rstrUserName, ATL.CStringT* rstrPassword, CWnd* rpWnd)
+    internal static void CInstalUninstalSP_PrepareServer(CInstalUninstalSP* This, ushort* rwAuthentication, ATL.CStringT* rstrServerName, ATL.CStringT* rstrUserName, ATL.CStringT* rstrPassword, CWnd* rpWnd)
     {
         ServerConnection connection = new ServerConnection(CString_GetString(rstrServerName));
-        connection.LoginSecure = *rwAthentication == 0;
+        connection.LoginSecure = *rwAuthentication == 0;
 
-        if (*rwAthentication != 0)
+        if (*rwAuthentication != 0)
         {
             connection.Login = CString_GetString(rstrUserName);
             connection.Password = CString_GetString(rstrPassword);
@@ -1369,7 +1369,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// master, which receives the assemblies, is set to trust them.
     /// </summary>
-    internal static void CInstalUninstalSP_PrepareDatabase(CInstalUninstalSP* This, ushort* rwAthentication, ATL.CStringT* rstrServerName, ATL.CStringT* rstrUserName, ATL.CStringT* rstrPassword, CWnd* rpWnd)
+    internal static void CInstalUninstalSP_PrepareDatabase(CInstalUninstalSP* This, ushort* rwAuthentication, ATL.CStringT* rstrServerName, ATL.CStringT* rstrUserName, ATL.CStringT* rstrPassword, CWnd* rpWnd)
     {
         try
         {
@@ -1426,13 +1426,13 @@ internal unsafe partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool CInstalUninstalSP_AddUninstalOnLocal(CInstalUninstalSP* This, ushort* rwAthentication, ATL.CStringT* rstrServerName, ATL.CStringT* rstrUserName, ATL.CStringT* rstrPassword, CWnd* rpWnd)
+    internal static bool CInstalUninstalSP_AddUninstalOnLocal(CInstalUninstalSP* This, ushort* rwAuthentication, ATL.CStringT* rstrServerName, ATL.CStringT* rstrUserName, ATL.CStringT* rstrPassword, CWnd* rpWnd)
     {
         return CInstalUninstalSP_AddUninstalAssemblies(This, rpWnd, false);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool CInstalUninstalSP_AddUninstalOnRemote(CInstalUninstalSP* This, ushort* rwAthentication, ATL.CStringT* rstrServerName, ATL.CStringT* rstrUserName, ATL.CStringT* rstrPassword, CWnd* rpWnd)
+    internal static bool CInstalUninstalSP_AddUninstalOnRemote(CInstalUninstalSP* This, ushort* rwAuthentication, ATL.CStringT* rstrServerName, ATL.CStringT* rstrUserName, ATL.CStringT* rstrPassword, CWnd* rpWnd)
     {
         return CInstalUninstalSP_AddUninstalAssemblies(This, rpWnd, true);
     }
