@@ -149,7 +149,7 @@ internal unsafe partial class Module1
                 uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
                 // Each element is a pointer, so the raw pointer values are written, not the windows
                 // they point to.
-                _AfxWriteArchive(ar, (void*)pData, nChunk * (uint)sizeof(CWnd*));
+                _AfxWriteArchive(ar, pData, nChunk * (uint)sizeof(CWnd*));
                 nRemaining -= nChunk;
                 pData = (CWnd**)((byte*)pData + nChunk * (uint)sizeof(CWnd*));
             }
@@ -164,7 +164,7 @@ internal unsafe partial class Module1
                 // A short read means the archive ended early. This throws
                 // CArchiveException::endOfFile (cause 3), so partial data is never reported as
                 // success.
-                if (_AfxReadArchive(ar, (void*)pData, nBytes) != nBytes)
+                if (_AfxReadArchive(ar, pData, nBytes) != nBytes)
                 {
                     AfxThrowArchiveException(3, 0);
                     return;
@@ -253,7 +253,7 @@ internal unsafe partial class Module1
         finally
         {
             if (!bRes)
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteMemory), (void*)pMemory);
+                ___CxxCallUnwindDelDtor(&DeleteMemory, pMemory);
         }
 
         return (CObject*)pObject;
@@ -303,7 +303,7 @@ internal unsafe partial class Module1
             while (nRemaining > 0u)
             {
                 uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
-                _AfxWriteArchive(ar, (void*)pData, nChunk * (uint)sizeof(CBCGPButton*));
+                _AfxWriteArchive(ar, pData, nChunk * (uint)sizeof(CBCGPButton*));
                 nRemaining -= nChunk;
                 pData = (CBCGPButton**)((byte*)pData + nChunk * (uint)sizeof(CBCGPButton*));
             }
@@ -315,7 +315,7 @@ internal unsafe partial class Module1
                 uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
                 uint nBytes = nChunk * (uint)sizeof(CBCGPButton*);
 
-                if (_AfxReadArchive(ar, (void*)pData, nBytes) != nBytes)
+                if (_AfxReadArchive(ar, pData, nBytes) != nBytes)
                 {
                     AfxThrowArchiveException(3, 0);
                     return;
@@ -424,7 +424,7 @@ internal unsafe partial class Module1
         finally
         {
             if (!bRes)
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteMemory), (void*)pMemory);
+                ___CxxCallUnwindDelDtor(&DeleteMemory, pMemory);
         }
 
         return (CObject*)pObject;
@@ -572,7 +572,7 @@ internal unsafe partial class Module1
         finally
         {
             if (!bRes)
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteMemory), (void*)pMemory);
+                ___CxxCallUnwindDelDtor(&DeleteMemory, pMemory);
         }
 
         return (CObject*)pObject;
@@ -690,7 +690,7 @@ internal unsafe partial class Module1
             while (nRemaining > 0u)
             {
                 uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
-                _AfxWriteArchive(ar, (void*)pData, nChunk * (uint)sizeof(CServerName*));
+                _AfxWriteArchive(ar, pData, nChunk * (uint)sizeof(CServerName*));
                 nRemaining -= nChunk;
                 pData = (CServerName**)((byte*)pData + nChunk * (uint)sizeof(CServerName*));
             }
@@ -702,7 +702,7 @@ internal unsafe partial class Module1
                 uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
                 uint nBytes = nChunk * (uint)sizeof(CServerName*);
 
-                if (_AfxReadArchive(ar, (void*)pData, nBytes) != nBytes)
+                if (_AfxReadArchive(ar, pData, nBytes) != nBytes)
                 {
                     AfxThrowArchiveException(3, 0);
                     return;
@@ -790,7 +790,7 @@ internal unsafe partial class Module1
                 // If construction throws, the raw block is freed before the exception leaves this
                 // method.
                 if (!bRes)
-                    delete((void*)pMemory);
+                    delete(pMemory);
             }
 
             *(CComputerInfo**)((byte*)This + 20) = pInfo;
@@ -884,7 +884,7 @@ internal unsafe partial class Module1
             finally
             {
                 if (!bRes)
-                    delete((void*)pMemory);
+                    delete(pMemory);
             }
 
             *(CComputerInfo**)((byte*)This + 12) = pInfo;
@@ -973,7 +973,7 @@ internal unsafe partial class Module1
             while (nRemaining > 0u)
             {
                 uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
-                _AfxWriteArchive(ar, (void*)pData, nChunk * (uint)sizeof(HWND__*));
+                _AfxWriteArchive(ar, pData, nChunk * (uint)sizeof(HWND__*));
                 nRemaining -= nChunk;
                 pData = (HWND__**)((byte*)pData + nChunk * (uint)sizeof(HWND__*));
             }
@@ -985,7 +985,7 @@ internal unsafe partial class Module1
                 uint nChunk = nRemaining >= 536870911u ? 536870911u : nRemaining;
                 uint nBytes = nChunk * (uint)sizeof(HWND__*);
 
-                if (_AfxReadArchive(ar, (void*)pData, nBytes) != nBytes)
+                if (_AfxReadArchive(ar, pData, nBytes) != nBytes)
                 {
                     AfxThrowArchiveException(3, 0);
                     return;
@@ -1154,7 +1154,7 @@ internal unsafe partial class Module1
         finally
         {
             if (!bRes)
-                ___CxxCallUnwindDelDtor((delegate*<void*, void>)(&DeleteMemory), (void*)pMemory);
+                ___CxxCallUnwindDelDtor(&DeleteMemory, pMemory);
         }
 
         return (CObject*)pObject;
@@ -1317,7 +1317,7 @@ internal unsafe partial class Module1
         CString_SetString(&strCaption, "Error");
         CSysazoMessageBox* pBox = CSysazoMessageBox_Construct((CSysazoMessageBox*)@new(64u), rpWnd, &strText, &strCaption);
         CBCGPMessageBox_DoModal((CBCGPMessageBox*)pBox, AfxGetMessageMap(pBox));
-        delete((void*)pBox);
+        delete(pBox);
     }
 
     /// <summary>
