@@ -837,9 +837,8 @@ internal unsafe partial class Module1
         CInstalUninstalSP_PrepareServer(This, rwAuthentication, rstrServerName, rstrUserName, rstrPassword, rpWnd);
         CInstalUninstalSP_PrepareDatabase(This, rwAuthentication, rstrServerName, rstrUserName, rstrPassword, rpWnd);
 
-        // A location value of 0 selects the local path, and any other value selects the remote
-        // path.
-        if (*(int*)((byte*)This + 8) == 0)
+        // This computer selects the local path, and any other location selects the remote path.
+        if (*(int*)((byte*)This + 8) == (int)ENServerComputerLocation.enThisComputer)
             return CInstalUninstalSP_AddUninstalOnLocal(This, rwAuthentication, rstrServerName, rstrUserName, rstrPassword, rpWnd);
 
         else
