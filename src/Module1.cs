@@ -1343,7 +1343,7 @@ internal unsafe partial class Module1
             connection.Password = CString_GetString(rstrPassword);
         }
 
-        else if (*(int*)((byte*)This + 8) != 0)
+        else if (*(int*)((byte*)This + 8) != (int)ENServerComputerLocation.enThisComputer)
         {
             CComputerInfo* pInfo = *(CComputerInfo**)((byte*)This + 12);
             connection.ConnectAsUser = true;
